@@ -2,8 +2,6 @@ using ZenleVia.Logging;
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
-using ZenleVia.PlanetFactory.HexSphere.Tiles.Paths;
-using ZenleVia.UnityUtils.Core;
 using ZenleVia.UnityUtils.Input;
 using ZenleVia.UnityUtils.Runtime.ActionStacks;
 using System;
@@ -13,7 +11,6 @@ using UnityEngine.InputSystem;
 
 namespace ZenleVia.PlanetFactory
 {
-	using ZenleVia.PlanetFactory.Systems.Currencies;
 
 	public partial class BuildMode : NetActionBehaviour, INetworkPlayerComponent
 	{

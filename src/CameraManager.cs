@@ -1,6 +1,5 @@
 using ZenleVia.Logging;
 using ZenleVia.UnityUtils.Common.Attributes;
-using ZenleVia.UnityUtils.Core;
 using ZenleVia.UnityUtils.Runtime.ActionStacks;
 using ZenleVia.UnityUtils.Runtime.ActionStacks.Actions;
 using System;
@@ -144,7 +143,7 @@ namespace ZenleVia.PlanetFactory
 			// The type needs a constructor taking a CameraManager.
 			if (!stateCache.TryGetValue(stateType, out CameraState cachedState))
 			{
-				cachedState = (CameraState)Activator.CreateInstance(stateType, this);
+				cachedState = (CameraState)Activator.CreateInstance(stateType, new object[] { this });
 				stateCache.Add(stateType, cachedState);
 			}
 

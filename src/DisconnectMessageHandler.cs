@@ -1,5 +1,4 @@
-using ZenleVia.Util.UniTerminal.Macros;
-using ZenleVia.Util.UniTerminal.Commands;
+using ZenleVia.UnityUtils.Common;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,5 +1,4 @@
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
-using ZenleVia.Util.Math;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;

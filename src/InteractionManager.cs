@@ -1,7 +1,6 @@
 using ZenleVia.PlanetFactory.HexSphere;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 
 namespace ZenleVia.PlanetFactory

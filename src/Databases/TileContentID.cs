@@ -1,0 +1,14 @@
+// Identifiers of the tile contents (structures and features) in the TileContentDatabase.
+namespace ZenleVia.PlanetFactory.Databases
+{
+    public enum TileContentID
+    {
+        None = 0,
+        Miner = 1,
+        ProcessingFactory = 2,
+        ItemSink = 3,
+        RocketSilo = 4,
+        PowerGenerator = 5,
+        IronOreDeposit = 6
+    }
+}

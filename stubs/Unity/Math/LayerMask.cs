@@ -1,0 +1,41 @@
+// Stand-in for Unity: LayerMask (built-in layer names) and Space
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        private static readonly string[] layerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        private int m_Mask;
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            return System.Array.IndexOf(layerNames, layerName);
+        }
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < layerNames.Length ? layerNames[layer] : "";
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string name in layerNames)
+            {
+                int layer = NameToLayer(name);
+                if (layer >= 0) mask |= 1 << layer;
+            }
+            return mask;
+        }
+
+        public override string ToString() => m_Mask.ToString();
+    }
+
+    public enum Space
+    {
+        World = 0,
+        Self = 1
+    }
+}

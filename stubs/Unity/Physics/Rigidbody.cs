@@ -1,0 +1,40 @@
+// Stand-in for Unity: Rigidbody and ForceMode; forces accumulate until Physics.Simulate integrates them.
+namespace UnityEngine
+{
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+
+    public class Rigidbody : Component
+    {
+        private Vector3 acceleration, velocityChange;
+
+        [field: SerializeField] public float mass { get; set; } = 1f;
+        [field: SerializeField] public bool useGravity { get; set; } = true;
+        [field: SerializeField] public bool isKinematic { get; set; }
+        public Vector3 linearVelocity { get; set; }
+        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
+        public Vector3 angularVelocity { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public void MovePosition(Vector3 target) => position = target;
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (mode == ForceMode.Force) acceleration += force / mass;
+            else if (mode == ForceMode.Acceleration) acceleration += force;
+            else if (mode == ForceMode.Impulse) velocityChange += force / mass;
+            else velocityChange += force;
+        }
+
+        internal void Integrate(float dt)
+        {
+            if (!isKinematic)
+            {
+                linearVelocity += acceleration * dt + velocityChange + (useGravity ? Physics.gravity * dt : Vector3.zero);
+                position += linearVelocity * dt;
+                if (angularVelocity.sqrMagnitude > 0f)
+                    rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * rotation;
+            }
+            acceleration = velocityChange = Vector3.zero;
+        }
+    }
+}
