@@ -36,8 +36,9 @@ namespace ZenleVia.PlanetFactory
 
         public void Initialize(NetworkPlayer player)
         {
-            // OnEnable also subscribes, so if both run, the handler is attached twice and
-            // OnResourcesChanged fires twice per change.
+            // OnEnable also subscribes, so the handler is detached first: it stays attached once and
+            // OnResourcesChanged fires once per change.
+            resources.OnListChanged -= Resources_OnListChanged;
             resources.OnListChanged += Resources_OnListChanged;
 
             // Starting resources are granted only by the server. Anything over the cap is silently

@@ -17,7 +17,8 @@ namespace ZenleVia.PlanetFactory
         protected override bool IsOnValidTile()
         {
             // Without a resource feature there is never a recipe, so the collector never produces.
-            return tmpRecipe != null;
+            // The tile is asked, since ProductionStructure calls this before tmpRecipe is set.
+            return ParentTile.GetContentsOfType(new List<ResourceFeature>()) > 0;
         }
 
         protected override Recipe? DetermineNextRecipe()

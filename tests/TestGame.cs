@@ -20,6 +20,15 @@ namespace PlanetFactory.Tests
             Run(90);
         }
 
+        /// <summary>An empty world in play mode (as Engine.Start leaves it), then the game's start with these command-line arguments.</summary>
+        public static void Launch(params string[] args)
+        {
+            Engine.Reset();
+            typeof(Application).GetProperty("isPlaying").SetValue(null, true);
+            GameBootstrap.Launch(args);
+            Run(5);
+        }
+
         public static void Run(int frames, float deltaTime = 1f / 60f)
         {
             for (int i = 0; i < frames; i++) Engine.Step(deltaTime);
