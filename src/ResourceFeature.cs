@@ -15,6 +15,9 @@ namespace ZenleVia.PlanetFactory
         // Nothing to undo: whoever removes a feature destroys its object.
         public void OnRemove() { }
 
+        // A destroyed feature leaves its tile (ClearAllContents only destroys it).
+        private void OnDestroy() => ParentTile?.RemoveContent(this);
+
         public bool CanCoexist(ITileContent self, ITileContent other)
             => PlacementRules == null || PlacementRules.CanCoexist(self, other);
     }
