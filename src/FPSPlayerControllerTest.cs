@@ -150,7 +150,7 @@ namespace ZenleVia.PlanetFactory
 		private void Jump()
 		{
 			// Jump directly "away" from the planet center
-			rb.AddForce(GetGravityDirection() * -jumpForce, ForceMode.Impulse);
+			rb.AddForce(GetGravityDirection() * jumpForce, ForceMode.Impulse);
 		}
 
 		private void HandleMouseLook()

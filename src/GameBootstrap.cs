@@ -67,6 +67,7 @@ namespace ZenleVia.PlanetFactory
             cameraObject.AddComponent<Camera>();
             cameraObject.transform.SetParent(cameraRoot.transform, false);
             cameraRoot.AddComponent<CameraManager>();
+            cameraRoot.AddComponent<CameraTargetSelector>();
 
             new GameObject("HoveredTileVisualController").AddComponent<HoveredTileVisualController>();
 
