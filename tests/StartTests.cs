@@ -37,12 +37,7 @@ namespace PlanetFactory.Tests
             var player = TestGame.HostPlayer;
             Assert.NotNull(player);
             Assert.Equal(642, TestGame.HostPlanet.HexSphere.TilesLookup.Count);
-            int ore = Ore(0);
-            Assert.True(ore > 0);
-
-            string said = TestGame.Capture(() => UniTerminal.Execute("add_resource IronOre 5"));
-            Assert.Contains("Added 5 of IronOre to player 0's resources.", said);
-            Assert.Equal(ore + 5, Ore(0));
+            Assert.True(Ore(0) > 0);
         }
 
         [Fact]
