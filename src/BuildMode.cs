@@ -11,7 +11,6 @@ using UnityEngine.InputSystem;
 
 namespace ZenleVia.PlanetFactory
 {
-
 	public partial class BuildMode : NetActionBehaviour, INetworkPlayerComponent
 	{
 		#region Logging

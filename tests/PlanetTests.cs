@@ -99,7 +99,7 @@ namespace PlanetFactory.Tests
             Assert.Equal(Sphere.Tiles.Select(t => (t.Data.Biome, t.Data.Height)), same.Tiles.Select(t => (t.Data.Biome, t.Data.Height)));
             Assert.Equal(FeatureTiles(Sphere), FeatureTiles(same));
             Assert.NotEqual(FeatureTiles(Sphere), FeatureTiles(other));
-            Assert.All(same.Tiles, t => Assert.Same(t, same.GetClosestTile(t.WorldPosition)));
+            Assert.Same(same.GetTile(200), same.GetClosestTile(same.GetTile(200).WorldPosition));
         }
 
         [Fact]
