@@ -152,7 +152,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => enabledField && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -160,7 +159,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
     }
 
     public class YieldInstruction { }

@@ -22,8 +22,6 @@ namespace UnityEngine
             set { if (this is Component c && c.gameObject is not null) c.gameObject.name = value; else objectName = value; }
         }
 
-        public int GetInstanceID() => instanceId;
-
         internal Object CloneShallow()
         {
             var copy = (Object)MemberwiseClone();
@@ -46,7 +44,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => o is not null && !o.destroyed;
 
         public static void Destroy(Object obj, float t = 0f) => Engine.ScheduleDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;

@@ -35,24 +35,16 @@ namespace UnityEngine.InputSystem
     {
         public static Keyboard current => InputFrame.keyboard;
         public KeyControl spaceKey { get; } = new KeyControl();
-        public KeyControl escapeKey { get; } = new KeyControl();
-        public KeyControl leftShiftKey { get; } = new KeyControl();
         public KeyControl wKey { get; } = new KeyControl();
         public KeyControl aKey { get; } = new KeyControl();
         public KeyControl sKey { get; } = new KeyControl();
         public KeyControl dKey { get; } = new KeyControl();
-        public KeyControl qKey { get; } = new KeyControl();
-        public KeyControl eKey { get; } = new KeyControl();
-        public KeyControl rKey { get; } = new KeyControl();
-        public KeyControl bKey { get; } = new KeyControl();
     }
 
     public class Mouse
     {
         public static Mouse current => InputFrame.mouse;
         public ButtonControl leftButton { get; } = new ButtonControl();
-        public ButtonControl rightButton { get; } = new ButtonControl();
-        public ButtonControl middleButton { get; } = new ButtonControl();
         public Vector2Control position { get; } = new Vector2Control(false);
         public Vector2Control delta { get; } = new Vector2Control(true);
         public Vector2Control scroll { get; } = new Vector2Control(true);

@@ -14,25 +14,14 @@ namespace UnityEngine.InputSystem
         public string expectedControlType;
 
         private object value; // null at rest: reads give default(T)
-        private bool pressedThisFrame, performedThisFrame;
 
         public event Action<CallbackContext> started, performed, canceled;
-
-        public InputAction() { }
-
-        public InputAction(string name = null, InputActionType type = default)
-        {
-            this.name = name;
-            this.type = type;
-        }
 
         public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
         public InputActionPhase phase { get; private set; }
-        public bool triggered => performedThisFrame;
         public T ReadValue<T>() => Convert<T>(value);
         public bool IsPressed() => Actuation(value) >= 0.5f;
-        public bool WasPressedThisFrame() => pressedThisFrame;
 
         public void Enable()
         {
@@ -60,11 +49,8 @@ namespace UnityEngine.InputSystem
                 Release();
                 return;
             }
-            bool wasPressed = IsPressed(), idle = phase == InputActionPhase.Waiting;
+            bool idle = phase == InputActionPhase.Waiting;
             value = newValue;
-            pressedThisFrame |= !wasPressed && IsPressed();
-            performedThisFrame = true;
-            InputFrame.Mark(() => pressedThisFrame = performedThisFrame = false);
             if (idle) Fire(started, InputActionPhase.Started);
             Fire(performed, InputActionPhase.Performed);
         }
@@ -111,7 +97,6 @@ namespace UnityEngine.InputSystem
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public T ReadValue<T>() => Convert<T>(value);
-            public bool ReadValueAsButton() => Actuation(value) >= 0.5f;
         }
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine.InputSystem
     {
         [SerializeField] private List<InputActionMap> maps = new List<InputActionMap>();
 
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
         public InputAction this[string actionName] => FindAction(actionName, true);
         public void Enable() => maps.ForEach(m => m.Enable());
         public void Disable() => maps.ForEach(m => m.Disable());

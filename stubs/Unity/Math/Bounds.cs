@@ -51,7 +51,6 @@ namespace UnityEngine
 
         public Vector3 origin { get; set; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => origin + m_Direction * distance;
         public override string ToString() => $"Origin: {origin}, Dir: {m_Direction}";
     }
 }

@@ -17,19 +17,6 @@ namespace UnityEngine
             return System.Array.IndexOf(layerNames, layerName);
         }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < layerNames.Length ? layerNames[layer] : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
-        }
-
         public override string ToString() => m_Mask.ToString();
     }
 

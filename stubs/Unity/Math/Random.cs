@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) => rng = new System.Random(seed);
-
         // [0, 1] with both ends included.
         public static float value => rng.Next(0, (1 << 24) + 1) / (float)(1 << 24);
 
@@ -26,30 +24,6 @@ namespace UnityEngine
                 while (true)
                 {
                     Vector3 p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (p.sqrMagnitude <= 1f) return p;
-                }
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 p = insideUnitSphere;
-                    if (p.sqrMagnitude > 1e-4f) return p.normalized;
-                }
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector2 p = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
                     if (p.sqrMagnitude <= 1f) return p;
                 }
             }

@@ -55,7 +55,6 @@ namespace Unity.Collections
         public NativeArray(T[] array, Allocator allocator) { this.array = (T[])array.Clone(); }
 
         public int Length => array.Length;
-        public bool IsCreated => array != null;
 
         public T this[int index]
         {

@@ -25,12 +25,6 @@ namespace Unity.Netcode
         public readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
         internal ulong LastObjectId;
 
-        public NetworkObject GetPlayerNetworkObject(ulong clientId)
-        {
-            foreach (NetworkObject obj in SpawnedObjects.Values)
-                if (obj.IsPlayerObject && obj.OwnerClientId == clientId) return obj;
-            return null;
-        }
     }
 
     public class NetworkManager : MonoBehaviour
@@ -50,7 +44,6 @@ namespace Unity.Netcode
             public uint? PlayerPrefabHash;
             public Vector3? Position;
             public Quaternion? Rotation;
-            public bool Pending;
             public string Reason;
         }
 

@@ -13,7 +13,6 @@ namespace Unity.Netcode
         public RpcAttribute(SendTo target) { Target = target; }
 
         public SendTo Target { get; }
-        public bool RequireOwnership { get; set; }
     }
 
     public struct RpcReceiveParams

@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 target) => position = target;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {

@@ -4,8 +4,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         [field: SerializeField] public float fieldOfView { get; set; } = 60f;
-        [field: SerializeField] public float nearClipPlane { get; set; } = 0.3f;
-        [field: SerializeField] public float farClipPlane { get; set; } = 1000f;
         public float aspect => (float)Screen.width / Screen.height;
 
         // Looked up on each call, so a destroyed or replaced main camera is never returned.

@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
-        public int vertexCount => verts.Count;
         public Vector3[] vertices { get => verts.ToArray(); set => SetVertices(value); }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => SetNormals(value); }
         public Vector2[] uv { get => (Vector2[])uv0.Clone(); set => SetUVs(0, value); }
@@ -55,7 +54,6 @@ namespace UnityEngine
         {
             if (channel == 0) uv0 = new List<Vector2>(inUVs).ToArray();
         }
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
 
         public void SetTriangles(IList<int> inTriangles, int submesh, bool calculateBounds = true)
         {

@@ -15,7 +15,6 @@ namespace TMPro
         [field: SerializeField] public Color color { get; set; } = Color.white;
         [field: SerializeField] public float fontSize { get; set; } = 36f;
         [field: SerializeField] public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        [field: SerializeField] public bool enableWordWrapping { get; set; } = true;
     }
 
     [RequireComponent(typeof(MeshRenderer))]
