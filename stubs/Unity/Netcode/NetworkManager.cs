@@ -24,7 +24,6 @@ namespace Unity.Netcode
     {
         public readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
         internal ulong LastObjectId;
-
     }
 
     public class NetworkManager : MonoBehaviour
@@ -70,7 +69,6 @@ namespace Unity.Netcode
         public string DisconnectReason { get; private set; }
         public NetworkSpawnManager SpawnManager { get; } = new NetworkSpawnManager();
         public IReadOnlyDictionary<ulong, NetworkClient> ConnectedClients => connectedClients;
-        public IReadOnlyList<ulong> ConnectedClientsIds => new List<ulong>(connectedClients.Keys);
 
         static NetworkManager()
         {
