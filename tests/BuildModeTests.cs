@@ -69,7 +69,7 @@ namespace PlanetFactory.Tests
         }
 
         [Fact]
-        public void HoverValidatesFreeAndOccupiedTiles()
+        public void HoverValidatesFreeOccupiedAndDisallowedTiles()
         {
             Enter();
             var tile = FreeTile;
@@ -82,6 +82,14 @@ namespace PlanetFactory.Tests
 
             Hover(FreeTile);
             Assert.True(build.IsValidPlacement);
+
+            // Silos are allowed on desert tiles only.
+            HexTile Free(string biome) => TestGame.HostPlanet.HexSphere.Tiles.First(t => !t.HasContent && t.Data.Biome.name == biome);
+            build.SelectStructure(TileContentID.RocketSilo);
+            Hover(Free("Desert"));
+            Assert.True(build.IsValidPlacement);
+            Hover(Free("Grassland"));
+            Assert.False(build.IsValidPlacement);
         }
 
         [Fact]

@@ -24,7 +24,8 @@ namespace PlanetFactory.Tests
         }
 
         static HexTile OreTile => TestGame.HostPlanet.ContentManager.GetContentsOfType<ResourceFeature>().First().ParentTile;
-        static HexTile Free(int sides = 6) => TestGame.HostPlanet.HexSphere.Tiles.First(t => !t.HasContent && t.Neighbors.Count == sides);
+        static HexTile Free(int sides = 6, string biome = null)
+            => TestGame.HostPlanet.HexSphere.Tiles.First(t => !t.HasContent && t.Neighbors.Count == sides && (biome == null || t.Data.Biome.name == biome));
         static string Status(Component c) => c.GetComponentInChildren<TextMeshPro>().text;
         static int Ore => TestGame.HostPlayer.PlayerResources.GetResourceCount(ItemID.IronOre);
 
@@ -78,10 +79,11 @@ namespace PlanetFactory.Tests
         {
             TestGame.StartHost();
             int ore = Ore;
-            Assert.Null(Place<RocketSilo>(TileContentID.RocketSilo, Free(5)));   // six inputs need six sides
+            Assert.Null(Place<RocketSilo>(TileContentID.RocketSilo, Free(5, "Desert")));   // six inputs need six sides
+            Assert.Null(Place<RocketSilo>(TileContentID.RocketSilo, Free(6, "Grassland")));   // silos stand on desert only
             Assert.Equal(ore, Ore);
 
-            var silo = Place<RocketSilo>(TileContentID.RocketSilo, Free());
+            var silo = Place<RocketSilo>(TileContentID.RocketSilo, Free(6, "Desert"));
             Assert.Equal(ItemStack.Empty(), silo.PushItem(new ItemStack(ItemID.Rocket, 7)));
             Assert.Equal(new ItemStack(ItemID.Rocket, 2), silo.PushItem(new ItemStack(ItemID.Rocket, 5)));
             Assert.Equal(new ItemStack(ItemID.Rocket, 1), silo.PushItem(new ItemStack(ItemID.Rocket, 1)));
@@ -129,7 +131,7 @@ namespace PlanetFactory.Tests
             tile = Free();   // no output: the input takes the facing side, clamped into range
             Assert.Equal(new[] { tile.Neighbors[5] }, Place<ItemSink>(TileContentID.ItemSink, tile, 9).InputTiles);
 
-            tile = Free();
+            tile = Free(6, "Desert");
             var silo = Place<RocketSilo>(TileContentID.RocketSilo, tile, 1);
             Assert.Empty(silo.OutputTiles);
             Assert.Equal(tile.Neighbors.ToHashSet(), silo.InputTiles.ToHashSet());

@@ -91,7 +91,6 @@ namespace UnityEngine
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0;
             Application.isPlaying = false;
-            Resources.ClearCache();
             SceneManager.ResetState();
         }
 

@@ -44,8 +44,6 @@ namespace UnityEngine
                 .Select(f => Load<T>(Path.GetRelativePath(Root, f)[..^5])).Where(a => a != null).ToArray();
         }
 
-        internal static void ClearCache() => cache.Clear();
-
         static Object Read(string path, JsonElement root, Type requested)
         {
             if (root.TryGetProperty("components", out _))
