@@ -41,6 +41,8 @@ namespace ZenleVia.PlanetFactory
 		{
 			planet = networkPlayer.PlayerPlanet.transform;
 			
+			// Only the local player's own controller takes the camera.
+			if (!IsOwner) return;
 			CameraManager.Instance.PushAction(new FPSCameraState(this, CameraManager.Instance), true);
 		}
 

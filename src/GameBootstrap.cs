@@ -27,7 +27,6 @@ namespace ZenleVia.PlanetFactory
 
             GameObject networkObject = new GameObject("NetworkManager");
             NetworkManager networkManager = networkObject.AddComponent<NetworkManager>();
-            networkManager.NetworkConfig ??= new NetworkConfig();
             networkManager.NetworkConfig.NetworkTransport = networkObject.AddComponent<UnityTransport>();
             networkManager.NetworkConfig.ConnectionApproval = true;
             ClientConnectionHandler connectionHandler = networkObject.AddComponent<ClientConnectionHandler>();

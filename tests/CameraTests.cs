@@ -149,6 +149,15 @@ namespace PlanetFactory.Tests
             Assert.True(Quaternion.Angle(look, holder.rotation) > 10f);
             Assert.Equal(holder.position, Cam.transform.position);
             Assert.True(Quaternion.Angle(holder.rotation, Cam.transform.rotation) < 0.01f);
+
+            // Another player joining does not take the host's camera.
+            var state = Cam.CurrentAction;
+            var payload = new Unity.Netcode.FastBufferWriter(128, Unity.Collections.Allocator.Temp);
+            payload.WriteValueSafe(new JoinPayload { UserID = System.Guid.NewGuid(), Username = "Alice" });
+            Unity.Netcode.NetworkManager.Singleton.ConnectRemoteClient(payload.ToArray(), out _);
+            TestGame.Run(1);
+            Assert.Same(state, Cam.CurrentAction);
+            Assert.Equal(holder.position, Cam.transform.position);
         }
 
         [Fact]

@@ -35,9 +35,9 @@ namespace PlanetFactory.Tests
 
             Assert.True(NetworkManager.Singleton.IsHost);
             var player = TestGame.HostPlayer;
-            Assert.NotNull(player);
-            Assert.Equal(642, TestGame.HostPlanet.HexSphere.TilesLookup.Count);
-            Assert.True(Ore(0) > 0);
+            Assert.Equal(0ul, TestGame.HostPlanet.OwnerClientId);
+            Assert.Same(TestGame.HostPlanet, player.PlayerPlanet);
+            Assert.NotEmpty(TestGame.HostPlanet.HexSphere.TilesLookup);
         }
 
         [Fact]
@@ -66,7 +66,6 @@ namespace PlanetFactory.Tests
             Assert.NotEqual(TestGame.HostPlanet, planet);
             Assert.Equal(642, planet.HexSphere.TilesLookup.Count);
             Assert.Same(planet, PlayerManager.Instance.GetPlayer(id).PlayerPlanet);
-            Assert.True(Ore(id) > 0);
 
             NetworkManager.Singleton.DisconnectClient(id);
             Assert.Null(PlayerManager.Instance.GetPlayerInfo(id));

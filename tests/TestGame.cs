@@ -24,7 +24,7 @@ namespace PlanetFactory.Tests
         public static void Launch(params string[] args)
         {
             Engine.Reset();
-            typeof(Application).GetProperty("isPlaying").SetValue(null, true);
+            Engine.Start(runInitializers: false);
             GameBootstrap.Launch(args);
             Run(5);
         }

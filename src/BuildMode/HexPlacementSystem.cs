@@ -30,7 +30,8 @@ namespace ZenleVia.PlanetFactory
         {
             selectedPrefab = prefab;
             ClearGhost();
-            if (selectedPrefab == null)
+            // No ghost while build mode is off; OnEnable selects again.
+            if (selectedPrefab == null || !owner.enabled)
                 return;
 
             // A local copy only: its network behaviours never run and its NetworkObject is removed
@@ -61,6 +62,8 @@ namespace ZenleVia.PlanetFactory
                 return;
             }
 
+            // The index stays within this tile's sides, so the ghost faces where placement will.
+            RotationIndex %= tile.Neighbors.Count;
             ghost.SetActive(true);
             Transform t = ghost.transform;
             t.SetParent(tile.Planet.transform, false);
@@ -76,7 +79,7 @@ namespace ZenleVia.PlanetFactory
             if (neighbors == null || neighbors.Count == 0)
                 return tile.WorldRotation;
 
-            var target = neighbors[RotationIndex % neighbors.Count];
+            var target = neighbors[RotationIndex];
             Vector3 toTarget = Vector3.ProjectOnPlane((target.WorldPosition - tile.WorldPosition).normalized, tile.Normal).normalized;
             return toTarget != Vector3.zero ? Quaternion.LookRotation(toTarget, tile.Normal) : tile.WorldRotation;
         }

@@ -1,4 +1,4 @@
-// Identifiers of the tile contents (structures and features) in the TileContentDatabase.
+// Identifiers of the tile contents in the TileContentDatabase.
 namespace ZenleVia.PlanetFactory.Databases
 {
     public enum TileContentID
@@ -8,7 +8,6 @@ namespace ZenleVia.PlanetFactory.Databases
         ProcessingFactory = 2,
         ItemSink = 3,
         RocketSilo = 4,
-        PowerGenerator = 5,
-        IronOreDeposit = 6
+        PowerGenerator = 5
     }
 }

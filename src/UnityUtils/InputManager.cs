@@ -31,7 +31,8 @@ namespace ZenleVia.UnityUtils.Input
             }
 
             _instance = this;
-            actions = Resources.Load<InputActionAsset>("InputActions");
+            // A copy of the asset, so callbacks registered here go away with this manager.
+            actions = Instantiate(Resources.Load<InputActionAsset>("InputActions"));
             // Every map is live except build mode, which BuildMode enables while it runs.
             actions.Enable();
             EnableActionMap("BuildMode", false);

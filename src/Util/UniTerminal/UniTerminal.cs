@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using UnityEngine;
 
 namespace ZenleVia.Util.UniTerminal
@@ -92,27 +91,20 @@ namespace ZenleVia.Util.UniTerminal
         }
 
         /// <summary>
-        /// Command names while the first word is typed; after it, the command's AutoCompleteProvider
-        /// values for the argument being typed. Both are filtered by the typed prefix.
+        /// The command's AutoCompleteProvider values for the argument being typed, filtered by the
+        /// typed prefix.
         /// </summary>
         public static IEnumerable<string> GetSuggestions(string partialLine)
         {
             List<string> tokens = Tokenize(partialLine ?? "", out bool typing);
+            if (tokens.Count == 0 || !Commands.TryGetValue(tokens[0], out MethodInfo method))
+                return Enumerable.Empty<string>();
+
+            string providerName = method.GetCustomAttribute<ConsoleCommandAttribute>().AutoCompleteProvider;
+            MethodInfo provider = providerName == null ? null : method.DeclaringType.GetMethod(providerName, AnyStatic);
+            int argIndex = typing ? tokens.Count - 2 : tokens.Count - 1;
             string prefix = typing ? tokens[^1] : "";
-            IEnumerable<string> candidates = null;
-
-            if (tokens.Count == 0 || (tokens.Count == 1 && typing))
-            {
-                candidates = Commands.Keys.OrderBy(n => n, StringComparer.OrdinalIgnoreCase);
-            }
-            else if (Commands.TryGetValue(tokens[0], out MethodInfo method))
-            {
-                string providerName = method.GetCustomAttribute<ConsoleCommandAttribute>().AutoCompleteProvider;
-                MethodInfo provider = providerName == null ? null : method.DeclaringType.GetMethod(providerName, AnyStatic);
-                int argIndex = typing ? tokens.Count - 2 : tokens.Count - 1;
-                candidates = provider?.Invoke(null, new object[] { argIndex }) as IEnumerable<string>;
-            }
-
+            var candidates = argIndex < 0 ? null : provider?.Invoke(null, new object[] { argIndex }) as IEnumerable<string>;
             return (candidates ?? Enumerable.Empty<string>()).Where(c => c.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).ToList();
         }
 
@@ -136,31 +128,11 @@ namespace ZenleVia.Util.UniTerminal
             }
         }
 
-        // Splits on whitespace; "double quoted" text is one token. typing: the last token is unfinished.
+        // Splits on whitespace. typing: the line ends inside its last token.
         private static List<string> Tokenize(string line, out bool typing)
         {
-            List<string> tokens = new List<string>();
-            StringBuilder current = new StringBuilder();
-            bool quoted = false;
-            typing = false;
-
-            foreach (char c in line)
-            {
-                if (char.IsWhiteSpace(c) && !quoted)
-                {
-                    if (typing) tokens.Add(current.ToString());
-                    current.Clear();
-                    typing = false;
-                    continue;
-                }
-
-                if (c == '"') quoted = !quoted;
-                else current.Append(c);
-                typing = true;
-            }
-
-            if (typing) tokens.Add(current.ToString());
-            return tokens;
+            typing = line.Length > 0 && !char.IsWhiteSpace(line[^1]);
+            return line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
     }
 }

@@ -20,14 +20,15 @@ namespace UnityEngine
         static float fixedAccumulator;
 
         /// <summary>Raised at the end of every frame.</summary>
-        public static event Action FrameEnded;
+        internal static event Action FrameEnded;
         /// <summary>Raised by Reset before the world is cleared.</summary>
-        public static event Action Resetting;
+        internal static event Action Resetting;
 
-        /// <summary>Starts play mode and calls every [RuntimeInitializeOnLoadMethod] method.</summary>
-        public static void Start()
+        /// <summary>Starts play mode and (unless told not to) calls every [RuntimeInitializeOnLoadMethod] method.</summary>
+        public static void Start(bool runInitializers = true)
         {
             Application.isPlaying = true;
+            if (!runInitializers) return;
             string ownName = typeof(Engine).Assembly.GetName().Name;
             foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
             {
@@ -214,7 +215,6 @@ namespace UnityEngine
                 {
                     AsyncOperation op => op.isDone,
                     WaitForSeconds w => Time.time >= co.resumeTime + w.seconds,
-                    Coroutine other => other.done,
                     _ => Time.frameCount >= co.resumeFrame,
                 };
                 if (ready) Advance(co);

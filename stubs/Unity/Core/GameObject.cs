@@ -137,16 +137,16 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool enabledField = true;
+        [SerializeField] bool m_Enabled = true;
         internal bool awoken, onEnableCalled, started;
 
         public bool enabled
         {
-            get => enabledField;
+            get => m_Enabled;
             set
             {
-                if (enabledField == value) return;
-                enabledField = value;
+                if (m_Enabled == value) return;
+                m_Enabled = value;
                 if (!value && onEnableCalled) Engine.Disable(this);
                 else if (value && awoken && !destroyed && gameObject.activeInHierarchy && !gameObject.isTemplate) Engine.Enable(this);
             }

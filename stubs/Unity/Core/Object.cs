@@ -11,7 +11,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId;
-        int instanceId = ++nextId;
+        readonly int instanceId = ++nextId;
         string objectName = "";
         internal bool destroyed;
         internal bool destroyPending;
@@ -22,13 +22,6 @@ namespace UnityEngine
             set { if (this is Component c && c.gameObject is not null) c.gameObject.name = value; else objectName = value; }
         }
 
-        internal Object CloneShallow()
-        {
-            var copy = (Object)MemberwiseClone();
-            copy.instanceId = ++nextId;
-            copy.destroyed = copy.destroyPending = false;
-            return copy;
-        }
         public override string ToString() => $"{name} ({GetType().Name})";
         public override bool Equals(object other) => other is Object o ? this == o : other is null && !this;
         public override int GetHashCode() => instanceId;
@@ -47,7 +40,8 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go) go.transform.root.gameObject.keptOnLoad = true;
+            if (go && go.transform.parent is null) go.keptOnLoad = true;
+            else Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects.");
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null);

@@ -216,7 +216,14 @@ namespace UnityEngine
         internal static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3 position, Quaternion rotation)? placement)
         {
             GameObject sourceRoot = original as GameObject ?? (original as Component)?.gameObject;
-            if (sourceRoot is null) return original.CloneShallow();
+            if (sourceRoot is null)
+            {
+                var copy = (Object)Resources.NewInstance(original.GetType());
+                Resources.CopyFields(original, copy, new Dictionary<Object, Object>());
+                copy.name = original.name + "(Clone)";
+                (copy as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+                return copy;
+            }
 
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component, Component)>();

@@ -152,9 +152,9 @@ namespace Unity.Netcode
         // No callback means the client is approved (and gets the PlayerPrefab, if one is set).
         private ConnectionApprovalResponse Approve(ulong clientId, byte[] payload)
         {
-            bool noCallback = ConnectionApprovalCallback == null;
+            bool noCallback = !NetworkConfig.ConnectionApproval || ConnectionApprovalCallback == null;
             var response = new ConnectionApprovalResponse { Approved = noCallback, CreatePlayerObject = noCallback };
-            ConnectionApprovalCallback?.Invoke(new ConnectionApprovalRequest { ClientNetworkId = clientId, Payload = payload }, response);
+            if (!noCallback) ConnectionApprovalCallback.Invoke(new ConnectionApprovalRequest { ClientNetworkId = clientId, Payload = payload }, response);
             if (!response.Approved) return response;
 
             connectedClients[clientId] = new NetworkClient { ClientId = clientId };

@@ -32,7 +32,9 @@ namespace UnityEngine
                 {
                     Vector3 a = v[t[i]], e1 = v[t[i + 1]] - a, e2 = v[t[i + 2]] - a;
                     Vector3 p = Vector3.Cross(d, e2), s = o - a, q = Vector3.Cross(s, e1);
-                    float inv = 1f / Vector3.Dot(e1, p), u = Vector3.Dot(s, p) * inv, w = Vector3.Dot(d, q) * inv;
+                    float det = Vector3.Dot(e1, p);
+                    if (det <= 0f) continue; // back faces are not hit, as Unity's queries default to
+                    float inv = 1f / det, u = Vector3.Dot(s, p) * inv, w = Vector3.Dot(d, q) * inv;
                     float dist = Vector3.Dot(e2, q) * inv;
                     if (u < 0f || w < 0f || u + w > 1f || !(dist >= 0f && dist < nearest)) continue;
                     nearest = dist;
@@ -44,7 +46,6 @@ namespace UnityEngine
             if (found < 0) return false;
             Vector3 wa = tr.TransformPoint(v[foundIn[first]]);
             Vector3 normal = Vector3.Cross(tr.TransformPoint(v[foundIn[first + 1]]) - wa, tr.TransformPoint(v[foundIn[first + 2]]) - wa).normalized;
-            if (Vector3.Dot(normal, dir) > 0f) normal = -normal;
             hit = new RaycastHit { point = origin + dir * nearest, normal = normal, distance = nearest, collider = this, triangleIndex = found };
             return true;
         }

@@ -96,7 +96,12 @@ namespace UnityEngine
         internal static Bounds WorldBounds(Mesh mesh, Transform t)
         {
             if (mesh == null || mesh.verts.Count == 0) return new Bounds(t.position, Vector3.zero);
-            return Enclose(mesh.verts.ConvertAll(v => t.TransformPoint(v)));
+            // As Unity: the mesh's local box, its eight corners carried into world space.
+            Bounds local = mesh.bounds;
+            var corners = new List<Vector3>();
+            for (int i = 0; i < 8; i++)
+                corners.Add(t.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1))));
+            return Enclose(corners);
         }
 
         private static Bounds Enclose(List<Vector3> points)
