@@ -48,7 +48,7 @@ namespace UnityEngine
         public static void Step(float deltaTime)
         {
             Time.frameCount++;
-            Time.deltaTime = Time.unscaledDeltaTime = deltaTime;
+            Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             SceneManager.ProcessPendingLoad();
             RunStarts();
@@ -89,7 +89,7 @@ namespace UnityEngine
             coroutines.Clear();
             pendingDestroys.Clear();
             fixedAccumulator = 0f;
-            Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0f;
+            Time.time = Time.deltaTime = 0f;
             Time.frameCount = 0;
             Application.isPlaying = false;
             SceneManager.ResetState();
@@ -151,7 +151,7 @@ namespace UnityEngine
                 else if (c is Behaviour b)
                 {
                     Disable(b);
-                    if (b is MonoBehaviour mb) StopCoroutines(mb, null);
+                    if (b is MonoBehaviour mb) StopCoroutines(mb);
                 }
             }
             foreach (Transform child in go.transform)
@@ -183,7 +183,7 @@ namespace UnityEngine
                 if (b is MonoBehaviour mb)
                 {
                     if (b.awoken) Call(mb, "OnDestroy");
-                    StopCoroutines(mb, null);
+                    StopCoroutines(mb);
                     behaviours.Remove(mb);
                 }
             }
@@ -200,10 +200,10 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (var co in coroutines)
-                if (co.owner == (object)owner && (routine is null || co.stack.Contains(routine))) co.done = true;
+                if (co.owner == (object)owner) co.done = true;
         }
 
         static void RunCoroutines()
@@ -211,12 +211,7 @@ namespace UnityEngine
             foreach (var co in coroutines.ToArray())
             {
                 if (co.done || co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { co.done = true; continue; }
-                bool ready = co.waitingFor switch
-                {
-                    AsyncOperation op => op.isDone,
-                    WaitForSeconds w => Time.time >= co.resumeTime + w.seconds,
-                    _ => Time.frameCount >= co.resumeFrame,
-                };
+                bool ready = co.waitingFor is AsyncOperation op ? op.isDone : Time.frameCount >= co.resumeFrame;
                 if (ready) Advance(co);
             }
             coroutines.RemoveAll(c => c.done);
@@ -239,7 +234,6 @@ namespace UnityEngine
                 if (top.Current is IEnumerator nested) { co.stack.Push(nested); continue; }
                 co.waitingFor = top.Current;
                 co.resumeFrame = Time.frameCount + 1;
-                co.resumeTime = Time.time;
                 return;
             }
         }
@@ -265,12 +259,11 @@ namespace UnityEngine
 
     public static class Time
     {
-        static float fixedDelta = 0.02f;
+        const float fixedDelta = 0.02f;
         internal static bool inFixedStep;
         static float frameDelta;
         public static float deltaTime { get => inFixedStep ? fixedDelta : frameDelta; internal set => frameDelta = value; }
-        public static float fixedDeltaTime { get => fixedDelta; set => fixedDelta = value; }
-        public static float unscaledDeltaTime { get; internal set; }
+        public static float fixedDeltaTime => fixedDelta;
         public static float time { get; internal set; }
         public static int frameCount { get; internal set; }
     }
@@ -289,26 +282,23 @@ namespace UnityEngine
         public static void LogError(object message) => Console.WriteLine($"Error: {message}");
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.WriteLine($"Exception: {exception}");
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
+        internal void Complete() => isDone = true;
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         public int buildIndex { get; internal set; }
-        public string name => $"Scene{buildIndex}";
     }
 
     public static class SceneManager

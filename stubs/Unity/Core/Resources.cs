@@ -20,7 +20,6 @@ namespace UnityEngine
         static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -36,14 +35,6 @@ namespace UnityEngine
             return asset is GameObject go && typeof(Component).IsAssignableFrom(systemTypeInstance) ? go.GetComponent(systemTypeInstance) : null;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            string dir = Path.Combine(Root, path);
-            if (!Directory.Exists(dir)) return Array.Empty<T>();
-            return Directory.GetFiles(dir, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => Load<T>(Path.GetRelativePath(Root, f)[..^5])).Where(a => a != null).ToArray();
-        }
-
         static Object Read(string path, JsonElement root, Type requested)
         {
             if (root.TryGetProperty("components", out _))
@@ -52,7 +43,6 @@ namespace UnityEngine
                 var go = BuildNode(root, null, pending);
                 cache[path] = go;
                 foreach (var (component, json) in pending) Populate(component, json, go.transform);
-                foreach (var (component, _) in pending) (component as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return go;
             }
             Type type = root.TryGetProperty("type", out var t) ? ResolveType(t.GetString()) : requested;
@@ -60,7 +50,6 @@ namespace UnityEngine
             asset.name = Path.GetFileName(path);
             cache[path] = asset;
             Populate(asset, root, null);
-            (asset as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return asset;
         }
 
@@ -221,7 +210,6 @@ namespace UnityEngine
                 var copy = (Object)Resources.NewInstance(original.GetType());
                 Resources.CopyFields(original, copy, new Dictionary<Object, Object>());
                 copy.name = original.name + "(Clone)";
-                (copy as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return copy;
             }
 
@@ -248,7 +236,6 @@ namespace UnityEngine
             }
             else root.transform.SetPositionAndRotation(sourceRoot.transform.position, sourceRoot.transform.rotation);
 
-            foreach (var (_, target) in pairs) (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             if (root.activeInHierarchy) Engine.HierarchyActiveChanged(root, true);
             return original is GameObject ? root : map[original];
         }

@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => localPos; set => localPos = value; }
         public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -31,12 +30,11 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentField is null ? localScl : Vector3.Scale(parentField.lossyScale, localScl);
 
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(up, value) * rotation; }
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
-        public Transform parent { get => parentField; set => SetParent(value, true); }
-        public Transform root => parentField is null ? this : parentField.root;
+        public Transform parent => parentField;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
@@ -89,21 +87,9 @@ namespace UnityEngine
             localRot = newLocalRotation;
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) => Rotate(Quaternion.Euler(eulers), relativeTo);
+        // Space.Self is the only space the game rotates in.
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
-            => Rotate(Quaternion.Euler(xAngle, yAngle, zAngle), relativeTo);
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-            => Rotate(Quaternion.AngleAxis(angle, axis), relativeTo);
-
-        void Rotate(Quaternion delta, Space relativeTo)
-        {
-            if (relativeTo == Space.Self) localRot = localRot * delta;
-            else rotation = delta * rotation;
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
+            => localRot = localRot * Quaternion.Euler(xAngle, yAngle, zAngle);
 
         public Transform Find(string path)
         {

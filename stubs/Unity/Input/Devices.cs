@@ -47,7 +47,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl leftButton { get; } = new ButtonControl();
         public Vector2Control position { get; } = new Vector2Control(false);
         public Vector2Control delta { get; } = new Vector2Control(true);
-        public Vector2Control scroll { get; } = new Vector2Control(true);
     }
 }
 
@@ -57,8 +56,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame { get; private set; }
-        public bool wasReleasedThisFrame { get; private set; }
-        public float ReadValue() => isPressed ? 1f : 0f;
 
         // Stand-in only: Press and Release.
         public void Press()
@@ -68,18 +65,12 @@ namespace UnityEngine.InputSystem.Controls
             InputFrame.Mark(() => wasPressedThisFrame = false);
         }
 
-        public void Release()
-        {
-            if (!isPressed) return;
-            isPressed = false;
-            wasReleasedThisFrame = true;
-            InputFrame.Mark(() => wasReleasedThisFrame = false);
-        }
+        public void Release() => isPressed = false;
     }
 
     public class KeyControl : ButtonControl { }
 
-    // A per-frame control (mouse delta, scroll) falls back to zero when the frame ends.
+    // A per-frame control (mouse delta) falls back to zero when the frame ends.
     public class Vector2Control
     {
         private readonly bool perFrame;

@@ -17,7 +17,6 @@ namespace UnityEngine.InputSystem
 
         public event Action<CallbackContext> started, performed, canceled;
 
-        public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
         public InputActionPhase phase { get; private set; }
         public T ReadValue<T>() => Convert<T>(value);
@@ -94,8 +93,6 @@ namespace UnityEngine.InputSystem
             public InputAction action { get; internal set; }
             public InputActionPhase phase { get; internal set; }
             public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
             public T ReadValue<T>() => Convert<T>(value);
         }
     }

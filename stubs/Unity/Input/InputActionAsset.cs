@@ -10,8 +10,6 @@ namespace UnityEngine.InputSystem
         public string name;
         public List<InputAction> actions = new List<InputAction>();
 
-        public bool enabled => actions.Exists(a => a.enabled);
-        public InputAction this[string actionName] => FindAction(actionName, true);
         public void Enable() => actions.ForEach(a => a.Enable());
         public void Disable() => actions.ForEach(a => a.Disable());
 
@@ -22,11 +20,10 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    public class InputActionAsset : ScriptableObject, ISerializationCallbackReceiver
+    public class InputActionAsset : ScriptableObject
     {
         [SerializeField] private List<InputActionMap> maps = new List<InputActionMap>();
 
-        public InputAction this[string actionName] => FindAction(actionName, true);
         public void Enable() => maps.ForEach(m => m.Enable());
         public void Disable() => maps.ForEach(m => m.Disable());
 
@@ -44,14 +41,6 @@ namespace UnityEngine.InputSystem
             if (slash >= 0) found = FindActionMap(actionName.Substring(0, slash))?.FindAction(actionName.Substring(slash + 1));
             else foreach (var map in maps) found ??= map.FindAction(actionName);
             return found != null || !throwIfNotFound ? found : throw new ArgumentException($"No action '{actionName}'");
-        }
-
-        public void OnBeforeSerialize() { }
-
-        public void OnAfterDeserialize()
-        {
-            foreach (var map in maps)
-                foreach (var action in map.actions) action.actionMap = map;
         }
     }
 }

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Temp }
 
     [InlineArray(62)]
     internal struct FixedBytes62
@@ -15,7 +15,7 @@ namespace Unity.Collections
         private byte element;
     }
 
-    public struct FixedString64Bytes : IEquatable<FixedString64Bytes>
+    public struct FixedString64Bytes
     {
         public const int UTF8MaxLengthInBytes = 61;
 
@@ -32,18 +32,8 @@ namespace Unity.Collections
             utf8.CopyTo((Span<byte>)bytes);
         }
 
-        public int Length => utf8LengthInBytes;
-
         public override string ToString() => Encoding.UTF8.GetString(((ReadOnlySpan<byte>)bytes)[..utf8LengthInBytes]);
 
-        public bool Equals(FixedString64Bytes other)
-            => ((ReadOnlySpan<byte>)bytes)[..utf8LengthInBytes].SequenceEqual(((ReadOnlySpan<byte>)other.bytes)[..other.utf8LengthInBytes]);
-
-        public override bool Equals(object obj) => obj is FixedString64Bytes other && Equals(other);
-        public override int GetHashCode() => ToString().GetHashCode();
-
-        public static bool operator ==(FixedString64Bytes a, FixedString64Bytes b) => a.Equals(b);
-        public static bool operator !=(FixedString64Bytes a, FixedString64Bytes b) => !a.Equals(b);
         public static implicit operator FixedString64Bytes(string s) => new FixedString64Bytes(s);
     }
 
@@ -51,18 +41,8 @@ namespace Unity.Collections
     {
         private T[] array;
 
-        public NativeArray(int length, Allocator allocator) { array = new T[length]; }
         public NativeArray(T[] array, Allocator allocator) { this.array = (T[])array.Clone(); }
 
-        public int Length => array.Length;
-
-        public T this[int index]
-        {
-            get => array[index];
-            set => array[index] = value;
-        }
-
-        public T[] ToArray() => (T[])array.Clone();
         public void Dispose() { array = null; }
 
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)array).GetEnumerator();

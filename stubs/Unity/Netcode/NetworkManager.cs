@@ -11,14 +11,9 @@ namespace Unity.Netcode
         public NetworkTransport NetworkTransport;
         public byte[] ConnectionData = Array.Empty<byte>();
         public bool ConnectionApproval;
-        public GameObject PlayerPrefab;
     }
 
-    public class NetworkClient
-    {
-        public ulong ClientId;
-        public NetworkObject PlayerObject;
-    }
+    public class NetworkClient { }
 
     public class NetworkSpawnManager
     {
@@ -41,8 +36,6 @@ namespace Unity.Netcode
             public bool Approved;
             public bool CreatePlayerObject;
             public uint? PlayerPrefabHash;
-            public Vector3? Position;
-            public Quaternion? Rotation;
             public string Reason;
         }
 
@@ -51,9 +44,7 @@ namespace Unity.Netcode
         public NetworkConfig NetworkConfig = new NetworkConfig();
         public Action<ConnectionApprovalRequest, ConnectionApprovalResponse> ConnectionApprovalCallback;
 
-        public event Action OnServerStarted;
         public event Action<bool> OnServerStopped;
-        public event Action<bool> OnClientStopped;
         public event Action<ulong> OnClientConnectedCallback;
         public event Action<ulong> OnClientDisconnectCallback;
 
@@ -95,7 +86,6 @@ namespace Unity.Netcode
                 obj.Spawn();
                 obj.IsSceneObject = true;
             }
-            OnServerStarted?.Invoke();
             if (!host) return true;
 
             ConnectionApprovalResponse response = Approve(ServerClientId, NetworkConfig.ConnectionData);
@@ -136,7 +126,6 @@ namespace Unity.Netcode
             DisconnectReason = $"[Transport] Failed to connect to {data?.Address}:{data?.Port}: no server is reachable.";
             IsClient = IsListening = false;
             OnClientDisconnectCallback?.Invoke(LocalClientId);
-            OnClientStopped?.Invoke(false);
         }
 
         /// <summary>STAND-IN-ONLY: a remote client (next id: 1, 2, ...) asks to connect; approval decides.</summary>
@@ -149,25 +138,20 @@ namespace Unity.Netcode
             return Approve(clientId, payload);
         }
 
-        // No callback means the client is approved (and gets the PlayerPrefab, if one is set).
+        // No callback means the client is approved.
         private ConnectionApprovalResponse Approve(ulong clientId, byte[] payload)
         {
             bool noCallback = !NetworkConfig.ConnectionApproval || ConnectionApprovalCallback == null;
-            var response = new ConnectionApprovalResponse { Approved = noCallback, CreatePlayerObject = noCallback };
+            var response = new ConnectionApprovalResponse { Approved = noCallback };
             if (!noCallback) ConnectionApprovalCallback.Invoke(new ConnectionApprovalRequest { ClientNetworkId = clientId, Payload = payload }, response);
             if (!response.Approved) return response;
 
-            connectedClients[clientId] = new NetworkClient { ClientId = clientId };
-            if (response.CreatePlayerObject && NetworkConfig.PlayerPrefab != null)
-            {
-                GameObject player = Instantiate(NetworkConfig.PlayerPrefab, response.Position ?? Vector3.zero, response.Rotation ?? Quaternion.identity);
-                player.GetComponent<NetworkObject>().SpawnAsPlayerObject(clientId);
-            }
+            connectedClients[clientId] = new NetworkClient();
             OnClientConnectedCallback?.Invoke(clientId);
             return response;
         }
 
-        /// <summary>Drops a remote client; the objects it still owns are destroyed (unless DontDestroyWithOwner).</summary>
+        /// <summary>Drops a remote client; the objects it still owns are destroyed.</summary>
         public void DisconnectClient(ulong clientId, string reason = null)
         {
             if (!IsServer || clientId == LocalClientId || !connectedClients.Remove(clientId)) return;
@@ -175,8 +159,7 @@ namespace Unity.Netcode
             foreach (NetworkObject obj in new List<NetworkObject>(SpawnManager.SpawnedObjects.Values))
             {
                 if (obj.OwnerClientId != clientId || !obj.IsSpawned) continue;
-                if (obj.DontDestroyWithOwner && !obj.IsPlayerObject) obj.ChangeOwnership(ServerClientId);
-                else obj.Despawn(true);
+                obj.Despawn(true);
             }
         }
 
@@ -194,7 +177,6 @@ namespace Unity.Netcode
 
             if (wasClient) OnClientDisconnectCallback?.Invoke(LocalClientId);
             if (wasServer) OnServerStopped?.Invoke(wasHost);
-            if (wasClient) OnClientStopped?.Invoke(wasHost);
             ShutdownInProgress = false;
         }
     }

@@ -5,14 +5,13 @@ using UnityEngine;
 
 namespace Unity.Netcode
 {
-    public enum SendTo { Owner, NotOwner, Server, NotServer, NotMe, Me, Everyone, ClientsAndHost, Authority, NotAuthority, SpecifiedInParams }
+    public enum SendTo { Owner, Server, NotServer, Everyone }
 
+    // The weaver reads the target from the attribute's constructor argument.
     [AttributeUsage(AttributeTargets.Method)]
     public class RpcAttribute : Attribute
     {
-        public RpcAttribute(SendTo target) { Target = target; }
-
-        public SendTo Target { get; }
+        public RpcAttribute(SendTo target) { }
     }
 
     public struct RpcReceiveParams
@@ -20,23 +19,14 @@ namespace Unity.Netcode
         public ulong SenderClientId;
     }
 
-    public struct RpcSendParams
-    {
-    }
-
     // Every RPC here comes from the process itself: the sender is 0, the host/server.
     public struct RpcParams
     {
-        public RpcSendParams Send;
         public RpcReceiveParams Receive;
     }
 
-    [DisallowMultipleComponent]
     public class NetworkObject : MonoBehaviour
     {
-        /// <summary>When false, the object is destroyed when its owner disconnects.</summary>
-        public bool DontDestroyWithOwner;
-
         private NetworkManager manager;
         private List<NetworkBehaviour> behaviours = new List<NetworkBehaviour>();
         internal bool IsSceneObject;
@@ -44,14 +34,13 @@ namespace Unity.Netcode
         public ulong NetworkObjectId { get; private set; }
         public ulong OwnerClientId { get; private set; }
         public bool IsSpawned { get; private set; }
-        public bool IsPlayerObject { get; private set; }
         public bool IsOwner => NetworkManager.Singleton != null && OwnerClientId == NetworkManager.Singleton.LocalClientId;
 
-        public void Spawn(bool destroyWithScene = false) => SpawnInternal(NetworkManager.ServerClientId, false);
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId, false);
-        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId, true);
+        public void Spawn(bool destroyWithScene = false) => SpawnInternal(NetworkManager.ServerClientId);
+        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId);
+        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId);
 
-        private void SpawnInternal(ulong ownerClientId, bool playerObject)
+        private void SpawnInternal(ulong ownerClientId)
         {
             NetworkManager nm = NetworkManager.Singleton;
             if (nm == null || !nm.IsServer)
@@ -62,11 +51,8 @@ namespace Unity.Netcode
             manager = nm;
             NetworkObjectId = ++nm.SpawnManager.LastObjectId;
             OwnerClientId = ownerClientId;
-            IsPlayerObject = playerObject;
             IsSpawned = true;
             nm.SpawnManager.SpawnedObjects[NetworkObjectId] = this;
-            if (playerObject && nm.ConnectedClients.TryGetValue(ownerClientId, out NetworkClient client))
-                client.PlayerObject = this;
 
             behaviours = new List<NetworkBehaviour>();
             CollectBehaviours(transform);
@@ -99,8 +85,6 @@ namespace Unity.Netcode
         {
             IsSpawned = false;
             manager.SpawnManager.SpawnedObjects.Remove(NetworkObjectId);
-            if (IsPlayerObject && manager.ConnectedClients.TryGetValue(OwnerClientId, out NetworkClient client) && client.PlayerObject == this)
-                client.PlayerObject = null;
             foreach (NetworkBehaviour behaviour in behaviours)
                 Notify(behaviour.OnNetworkDespawn);
         }
@@ -111,19 +95,11 @@ namespace Unity.Netcode
             if (IsSpawned) DespawnInternal();
         }
 
-        public void ChangeOwnership(ulong newOwnerClientId) => OwnerClientId = newOwnerClientId;
-
         public bool TrySetParent(Transform parent, bool worldPositionStays = true)
         {
             transform.SetParent(parent, worldPositionStays);
             return true;
         }
-
-        public bool TrySetParent(GameObject parent, bool worldPositionStays = true)
-            => TrySetParent(parent != null ? parent.transform : null, worldPositionStays);
-
-        public bool TrySetParent(NetworkObject parent, bool worldPositionStays = true)
-            => TrySetParent(parent != null ? parent.transform : null, worldPositionStays);
     }
 
     public abstract class NetworkBehaviour : MonoBehaviour
@@ -133,7 +109,6 @@ namespace Unity.Netcode
 
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
         public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-        public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
         public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
         public ulong OwnerClientId => NetworkObject != null ? NetworkObject.OwnerClientId : NetworkManager.ServerClientId;
@@ -149,19 +124,11 @@ namespace Unity.Netcode
             switch (target)
             {
                 case SendTo.Server:
-                case SendTo.Authority:
                     return IsServer;
                 case SendTo.NotServer:
-                case SendTo.NotAuthority:
                     return !IsServer && IsClient;
                 case SendTo.Owner:
                     return IsOwner;
-                case SendTo.NotOwner:
-                    return !IsOwner;
-                case SendTo.ClientsAndHost:
-                    return IsClient;
-                case SendTo.NotMe:
-                    return false;
                 default:
                     return true;
             }

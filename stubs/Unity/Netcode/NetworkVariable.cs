@@ -6,8 +6,8 @@ using Unity.Collections;
 
 namespace Unity.Netcode
 {
-    public enum NetworkVariableReadPermission { Everyone, Owner }
-    public enum NetworkVariableWritePermission { Server, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
+    public enum NetworkVariableWritePermission { Server }
 
     public class NetworkVariable<T> : IDisposable
     {
@@ -23,12 +23,7 @@ namespace Unity.Netcode
             NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
         {
             this.value = value;
-            ReadPerm = readPerm;
-            WritePerm = writePerm;
         }
-
-        public NetworkVariableReadPermission ReadPerm { get; }
-        public NetworkVariableWritePermission WritePerm { get; }
 
         public T Value
         {
@@ -47,12 +42,8 @@ namespace Unity.Netcode
 
     public struct NetworkListEvent<T>
     {
-        public enum EventType { Add, Insert, Remove, RemoveAt, Value, Clear, Full }
-
-        public EventType Type;
         public T Value;
         public T PreviousValue;
-        public int Index;
     }
 
     public class NetworkList<T> : IEnumerable<T>, IDisposable where T : unmanaged, IEquatable<T>
@@ -79,46 +70,28 @@ namespace Unity.Netcode
             {
                 T previous = list[index];
                 list[index] = value;
-                Raise(NetworkListEvent<T>.EventType.Value, value, index, previous);
+                Raise(value, previous);
             }
         }
 
         public void Add(T item)
         {
             list.Add(item);
-            Raise(NetworkListEvent<T>.EventType.Add, item, list.Count - 1);
-        }
-
-        public void Insert(int index, T item)
-        {
-            list.Insert(index, item);
-            Raise(NetworkListEvent<T>.EventType.Insert, item, index);
-        }
-
-        public bool Remove(T item)
-        {
-            int index = list.IndexOf(item);
-            if (index < 0) return false;
-            list.RemoveAt(index);
-            Raise(NetworkListEvent<T>.EventType.Remove, item, index);
-            return true;
+            Raise(item);
         }
 
         public void RemoveAt(int index)
         {
             T item = list[index];
             list.RemoveAt(index);
-            Raise(NetworkListEvent<T>.EventType.RemoveAt, item, index);
+            Raise(item);
         }
 
         public void Clear()
         {
             list.Clear();
-            Raise(NetworkListEvent<T>.EventType.Clear, default, 0);
+            Raise(default);
         }
-
-        public bool Contains(T item) => list.Contains(item);
-        public int IndexOf(T item) => list.IndexOf(item);
 
         /// <summary>A copy of the current contents.</summary>
         public NativeArray<T> AsNativeArray() => new NativeArray<T>(list.ToArray(), Allocator.Temp);
@@ -128,9 +101,9 @@ namespace Unity.Netcode
         public IEnumerator<T> GetEnumerator() => list.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        private void Raise(NetworkListEvent<T>.EventType type, T value, int index, T previous = default)
+        private void Raise(T value, T previous = default)
         {
-            OnListChanged?.Invoke(new NetworkListEvent<T> { Type = type, Value = value, Index = index, PreviousValue = previous });
+            OnListChanged?.Invoke(new NetworkListEvent<T> { Value = value, PreviousValue = previous });
         }
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Text;
 using Unity.Collections;
 
 namespace Unity.Netcode
@@ -56,33 +55,10 @@ namespace Unity.Netcode
             if (IsReader) GetFastBufferReader().ReadValueSafe(out value);
             else GetFastBufferWriter().WriteValueSafe(value);
         }
-
-        public void SerializeValue<T>(ref T value, FastBufferWriter.ForNetworkSerializable unused = default) where T : INetworkSerializable, new()
-        {
-            if (IsReader) GetFastBufferReader().ReadValueSafe(out value);
-            else GetFastBufferWriter().WriteValueSafe(value);
-        }
-
-        public void SerializeValue<T>(ref T[] value) where T : unmanaged
-        {
-            if (IsReader) GetFastBufferReader().ReadValueSafe(out value);
-            else GetFastBufferWriter().WriteValueSafe(value);
-        }
-
-        public void SerializeValue(ref string value)
-        {
-            if (IsReader) GetFastBufferReader().ReadValueSafe(out value);
-            else GetFastBufferWriter().WriteValueSafe(value);
-        }
-
-        public void SerializeNetworkSerializable<T>(ref T value) where T : INetworkSerializable, new() => SerializeValue(ref value);
     }
 
     public sealed class FastBufferWriter : IDisposable
     {
-        // Separates the INetworkSerializable overloads from the unmanaged ones.
-        public struct ForNetworkSerializable { }
-
         private byte[] buffer;
         private readonly int maxCapacity;
 
@@ -121,31 +97,6 @@ namespace Unity.Netcode
             }
             MemoryMarshal.Write(Reserve(Unsafe.SizeOf<T>()), in value);
         }
-
-        public void WriteValueSafe<T>(in T value, ForNetworkSerializable unused = default) where T : INetworkSerializable
-        {
-            T copy = value;
-            copy.NetworkSerialize(new BufferSerializer<BufferSerializerWriter>(new BufferSerializerWriter(this)));
-        }
-
-        public void WriteValueSafe<T>(T[] array) where T : unmanaged
-        {
-            WriteValueSafe(array == null ? -1 : array.Length);
-            if (array == null) return;
-            foreach (T item in array) WriteValueSafe(item);
-        }
-
-        public void WriteValueSafe(string s)
-        {
-            if (s == null)
-            {
-                WriteValueSafe(-1);
-                return;
-            }
-            byte[] utf8 = Encoding.UTF8.GetBytes(s);
-            WriteValueSafe(utf8.Length);
-            utf8.CopyTo(Reserve(utf8.Length));
-        }
     }
 
     public sealed class FastBufferReader : IDisposable
@@ -157,7 +108,6 @@ namespace Unity.Netcode
             data = buffer.AsSpan(offset, length < 0 ? buffer.Length - offset : length).ToArray();
         }
 
-        public int Length => data.Length;
         public int Position { get; private set; }
 
         public void Dispose() { }
@@ -182,26 +132,6 @@ namespace Unity.Netcode
                 return;
             }
             value = MemoryMarshal.Read<T>(Take(Unsafe.SizeOf<T>()));
-        }
-
-        public void ReadValueSafe<T>(out T value, FastBufferWriter.ForNetworkSerializable unused = default) where T : INetworkSerializable, new()
-        {
-            value = new T();
-            value.NetworkSerialize(new BufferSerializer<BufferSerializerReader>(new BufferSerializerReader(this)));
-        }
-
-        public void ReadValueSafe<T>(out T[] array) where T : unmanaged
-        {
-            ReadValueSafe(out int length);
-            if (length > data.Length - Position) throw new OverflowException("Reading past the end of the buffer");
-            array = length < 0 ? null : new T[length];
-            for (int i = 0; i < length; i++) ReadValueSafe(out array[i]);
-        }
-
-        public void ReadValueSafe(out string s)
-        {
-            ReadValueSafe(out int length);
-            s = length < 0 ? null : Encoding.UTF8.GetString(Take(length));
         }
     }
 }

@@ -16,14 +16,13 @@ namespace Unity.Netcode.Transports.UTP
         {
             public string Address;
             public ushort Port;
-            public string ServerListenAddress;
         }
 
         public ConnectionAddressData ConnectionData = new ConnectionAddressData { Address = "127.0.0.1", Port = 7777 };
 
-        public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null)
+        public void SetConnectionData(string ipv4Address, ushort port)
         {
-            ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };
+            ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port };
         }
     }
 }

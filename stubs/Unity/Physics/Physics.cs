@@ -3,9 +3,6 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        [field: SerializeField] public bool enabled { get; set; } = true;
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
         // Replaces hit when this collider has a hit nearer than hit.distance; dir is a unit vector.
         internal virtual bool Raycast(Vector3 origin, Vector3 dir, ref RaycastHit hit) => false;
     }
@@ -13,7 +10,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         [field: SerializeField] public Mesh sharedMesh { get; set; }
-        public override Bounds bounds => Mesh.WorldBounds(sharedMesh, transform);
 
         // Möller–Trumbore, both faces, in mesh space (the local direction is the image of the unit world
         // direction, so the ray parameter stays a world distance); a parallel ray gives NaN and is skipped.
@@ -24,11 +20,10 @@ namespace UnityEngine
             Vector3 o = tr.InverseTransformPoint(origin), d = tr.InverseTransformPoint(origin + dir) - o;
             var v = sharedMesh.verts;
             float nearest = hit.distance;
-            int index = 0, found = -1, first = 0;
-            int[] foundIn = null;
+            bool found = false;
             foreach (var t in sharedMesh.subMeshes)
             {
-                for (int i = 0; i + 2 < t.Length; i += 3, index++)
+                for (int i = 0; i + 2 < t.Length; i += 3)
                 {
                     Vector3 a = v[t[i]], e1 = v[t[i + 1]] - a, e2 = v[t[i + 2]] - a;
                     Vector3 p = Vector3.Cross(d, e2), s = o - a, q = Vector3.Cross(s, e1);
@@ -38,32 +33,26 @@ namespace UnityEngine
                     float dist = Vector3.Dot(e2, q) * inv;
                     if (u < 0f || w < 0f || u + w > 1f || !(dist >= 0f && dist < nearest)) continue;
                     nearest = dist;
-                    found = index;
-                    foundIn = t;
-                    first = i;
+                    found = true;
                 }
             }
-            if (found < 0) return false;
-            Vector3 wa = tr.TransformPoint(v[foundIn[first]]);
-            Vector3 normal = Vector3.Cross(tr.TransformPoint(v[foundIn[first + 1]]) - wa, tr.TransformPoint(v[foundIn[first + 2]]) - wa).normalized;
-            hit = new RaycastHit { point = origin + dir * nearest, normal = normal, distance = nearest, collider = this, triangleIndex = found };
+            if (!found) return false;
+            hit = new RaycastHit { point = origin + dir * nearest, distance = nearest, collider = this };
             return true;
         }
     }
 
     public struct RaycastHit
     {
-        public Vector3 point, normal;
+        public Vector3 point;
         public float distance;
-        public int triangleIndex;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
             => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
@@ -71,16 +60,13 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
             => Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-            => Raycast(origin, direction, out _, maxDistance, layerMask);
-
-        // Nearest hit on an enabled collider of an active scene object whose layer is in layerMask.
+        // Nearest hit on a collider of an active scene object whose layer is in layerMask.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = new RaycastHit { distance = maxDistance };
             bool any = false;
             foreach (var c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
-                any |= c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(origin, direction.normalized, ref hitInfo);
+                any |= (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(origin, direction.normalized, ref hitInfo);
             if (!any) hitInfo = default;
             return any;
         }

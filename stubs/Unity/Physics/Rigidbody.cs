@@ -7,14 +7,10 @@ namespace UnityEngine
     {
         private Vector3 acceleration, velocityChange;
 
-        [field: SerializeField] public float mass { get; set; } = 1f;
+        [field: SerializeField] public float mass { get; } = 1f;
         [field: SerializeField] public bool useGravity { get; set; } = true;
-        [field: SerializeField] public bool isKinematic { get; set; }
         public Vector3 linearVelocity { get; set; }
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
-        public Vector3 angularVelocity { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -26,13 +22,8 @@ namespace UnityEngine
 
         internal void Integrate(float dt)
         {
-            if (!isKinematic)
-            {
-                linearVelocity += acceleration * dt + velocityChange + (useGravity ? Physics.gravity * dt : Vector3.zero);
-                position += linearVelocity * dt;
-                if (angularVelocity.sqrMagnitude > 0f)
-                    rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * rotation;
-            }
+            linearVelocity += acceleration * dt + velocityChange + (useGravity ? Physics.gravity * dt : Vector3.zero);
+            position += linearVelocity * dt;
             acceleration = velocityChange = Vector3.zero;
         }
     }

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        [field: SerializeField] public float fieldOfView { get; set; } = 60f;
+        [field: SerializeField] public float fieldOfView { get; } = 60f;
         public float aspect => (float)Screen.width / Screen.height;
 
         // Looked up on each call, so a destroyed or replaced main camera is never returned.
@@ -29,11 +29,11 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width { get; } = 1920;
+        public static int height { get; } = 1080;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {

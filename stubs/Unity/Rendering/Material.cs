@@ -5,8 +5,6 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        private readonly MaterialPropertyBlock values = new MaterialPropertyBlock();
-
         private Material() { }
         public Material(Shader shader) { this.shader = shader; }
 
@@ -15,23 +13,10 @@ namespace UnityEngine
             name = source.name;
             shader = source.shader;
             color = source.color;
-            values.CopyFrom(source.values);
         }
 
         public Shader shader { get; set; }
         [field: SerializeField] public Color color { get; set; } = Color.white;
-
-        public void SetFloat(string name, float value) => values.SetFloat(name, value);
-        public float GetFloat(string name) => values.GetFloat(name);
-        public void SetVector(string name, Vector4 value) => values.SetVector(name, value);
-        public Vector4 GetVector(string name) => values.GetVector(name);
-
-        // "_Color" is the property behind color.
-        public void SetColor(string name, Color value)
-        {
-            if (name == "_Color") color = value;
-            else values.SetColor(name, value);
-        }
     }
 
     public sealed class Shader : Object
@@ -45,12 +30,9 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public void Clear() => values.Clear();
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetVector(string name, Vector4 value) => values[name] = value;
-        public Vector4 GetVector(string name) => values.TryGetValue(name, out var v) && v is Vector4 f ? f : default;
-        public void SetColor(string name, Color value) => values[name] = value;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

@@ -1,6 +1,5 @@
 // Stand-in for Unity: Mesh (vertices, normals, uvs, submesh triangles, bounds, smooth normals) and IndexFormat.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
@@ -19,19 +18,7 @@ namespace UnityEngine
 
         public IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
-        public Vector3[] vertices { get => verts.ToArray(); set => SetVertices(value); }
-        public Vector3[] normals { get => (Vector3[])norms.Clone(); set => SetNormals(value); }
-        public Vector2[] uv { get => (Vector2[])uv0.Clone(); set => SetUVs(0, value); }
-
-        public int[] triangles
-        {
-            get => subMeshes.SelectMany(s => s).ToArray();
-            set
-            {
-                subMeshCount = 1;
-                SetTriangles(value, 0);
-            }
-        }
+        public Vector3[] vertices => verts.ToArray();
 
         public int subMeshCount
         {

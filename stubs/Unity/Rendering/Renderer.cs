@@ -25,7 +25,6 @@ namespace UnityEngine
         private readonly HashSet<Material> instances = new HashSet<Material>();
         private readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
 
-        [field: SerializeField] public bool enabled { get; set; } = true;
         [field: SerializeField] public int sortingOrder { get; set; }
 
         public Bounds bounds
@@ -54,17 +53,7 @@ namespace UnityEngine
             }
         }
 
-        // Reading material(s) swaps in this renderer's own copies of the shared ones, made once.
-        public Material[] materials
-        {
-            get
-            {
-                m_Materials = System.Array.ConvertAll(m_Materials, Own);
-                return sharedMaterials;
-            }
-            set => sharedMaterials = value;
-        }
-
+        // Reading material swaps in this renderer's own copy of the shared one, made once.
         public Material material
         {
             get => sharedMaterial == null ? null : sharedMaterial = Own(sharedMaterial);

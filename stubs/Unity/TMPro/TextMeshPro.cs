@@ -3,11 +3,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight,
-        BaselineLeft, Baseline, BaselineRight, MidlineLeft, Midline, MidlineRight,
-    }
+    public enum TextAlignmentOptions { TopLeft, Midline }
 
     public abstract class TMP_Text : MonoBehaviour
     {
