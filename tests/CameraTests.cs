@@ -152,9 +152,7 @@ namespace PlanetFactory.Tests
 
             // Another player joining does not take the host's camera.
             var state = Cam.CurrentAction;
-            var payload = new Unity.Netcode.FastBufferWriter(128, Unity.Collections.Allocator.Temp);
-            payload.WriteValueSafe(new JoinPayload { UserID = System.Guid.NewGuid(), Username = "Alice" });
-            Unity.Netcode.NetworkManager.Singleton.ConnectRemoteClient(payload.ToArray(), out _);
+            Unity.Netcode.NetworkManager.Singleton.ConnectRemoteClient(TestGame.Payload(System.Guid.NewGuid(), "Alice"), out _);
             TestGame.Run(1);
             Assert.Same(state, Cam.CurrentAction);
             Assert.Equal(holder.position, Cam.transform.position);

@@ -1,7 +1,6 @@
 // Items: add_resource and its completion, starting resources, PlayerResources rules, recipe look-up.
 using System;
 using System.Collections.Generic;
-using Unity.Collections;
 using Unity.Netcode;
 using Xunit;
 using ZenleVia.PlanetFactory;
@@ -66,10 +65,7 @@ namespace PlanetFactory.Tests
         public void NewPlayersHoldTheStartingResources()
         {
             TestGame.StartHost();
-            var payload = new JoinPayload { UserID = Guid.NewGuid(), Username = new FixedString64Bytes("Remote") };
-            using var writer = new FastBufferWriter(128, Allocator.Temp);
-            writer.WriteValueSafe(payload);
-            Assert.True(NetworkManager.Singleton.ConnectRemoteClient(writer.ToArray(), out ulong id).Approved);
+            Assert.True(NetworkManager.Singleton.ConnectRemoteClient(TestGame.Payload(Guid.NewGuid(), "Remote"), out ulong id).Approved);
 
             foreach (ulong client in new[] { NetworkManager.ServerClientId, id })
             {

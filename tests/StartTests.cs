@@ -1,7 +1,6 @@
 // Start: hosting, a server, joining, approval, disconnects, admins, the console.
 using System;
 using System.Reflection;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,13 +15,6 @@ namespace PlanetFactory.Tests
 {
     public class StartTests
     {
-        static byte[] Payload(Guid userId, string name)
-        {
-            using var writer = new FastBufferWriter(128, Allocator.Temp);
-            writer.WriteValueSafe(new JoinPayload { UserID = userId, Username = name });
-            return writer.ToArray();
-        }
-
         static NetworkManager.ConnectionApprovalResponse Join(byte[] payload, out ulong id)
             => NetworkManager.Singleton.ConnectRemoteClient(payload, out id);
 
@@ -59,7 +51,7 @@ namespace PlanetFactory.Tests
         {
             TestGame.StartHost();
 
-            Assert.True(Join(Payload(Guid.NewGuid(), "Alice"), out ulong id).Approved);
+            Assert.True(Join(TestGame.Payload(Guid.NewGuid(), "Alice"), out ulong id).Approved);
             TestGame.Run(5);
             Assert.Equal("Alice", PlayerManager.Instance.GetPlayerInfo(id).Value.Username.ToString());
             NetworkPlanet planet = PlayerManager.Instance.GetPlayerPlanet(id);
@@ -79,19 +71,19 @@ namespace PlanetFactory.Tests
         {
             TestGame.StartHost();
             // A name field claiming 70 bytes: more than a FixedString64Bytes holds, so reading it fails.
-            byte[] overLong = Payload(Guid.NewGuid(), "x");
+            byte[] overLong = TestGame.Payload(Guid.NewGuid(), "x");
             overLong[16] = 70;
 
             Assert.Equal("Payload is empty.", Join(null, out _).Reason);
-            Assert.Equal("Invalid username.", Join(Payload(Guid.NewGuid(), "   "), out _).Reason);
+            Assert.Equal("Invalid username.", Join(TestGame.Payload(Guid.NewGuid(), "   "), out _).Reason);
             Assert.Equal("Error during approval process.", Join(overLong, out _).Reason);
-            var refused = Join(Payload(UserCredentials.UserID, "Bob"), out ulong sameUser);
+            var refused = Join(TestGame.Payload(UserCredentials.UserID, "Bob"), out ulong sameUser);
             Assert.False(refused.Approved);
             Assert.Equal("UserID already connected.", refused.Reason);
             Assert.False(NetworkManager.Singleton.ConnectedClients.ContainsKey(sameUser));
             Assert.Null(PlayerManager.Instance.GetPlayerInfo(sameUser));
 
-            Assert.True(Join(Payload(Guid.NewGuid(), UserCredentials.Username.ToUpperInvariant()), out ulong clash).Approved);
+            Assert.True(Join(TestGame.Payload(Guid.NewGuid(), UserCredentials.Username.ToUpperInvariant()), out ulong clash).Approved);
             Assert.Matches($"^{UserCredentials.Username.ToUpperInvariant()}_\\d{{4}}$", PlayerManager.Instance.GetPlayerInfo(clash).Value.Username.ToString());
         }
 
@@ -147,8 +139,8 @@ namespace PlanetFactory.Tests
             Assert.True(NetworkManager.Singleton.IsServer);
             Assert.False(NetworkManager.Singleton.IsHost);
             Assert.Null(PlayerManager.Instance.GetPlayer(0));
-            Assert.True(Join(Payload(Guid.NewGuid(), "Alice"), out ulong first).Approved);
-            Assert.True(Join(Payload(Guid.NewGuid(), "Bob"), out ulong second).Approved);
+            Assert.True(Join(TestGame.Payload(Guid.NewGuid(), "Alice"), out ulong first).Approved);
+            Assert.True(Join(TestGame.Payload(Guid.NewGuid(), "Bob"), out ulong second).Approved);
             Assert.NotNull(PlayerManager.Instance.GetPlayer(first));
             var admins = UnityEngine.Object.FindFirstObjectByType<AdminManager>();
             Assert.True(admins.IsAdmin(first));
@@ -160,7 +152,7 @@ namespace PlanetFactory.Tests
         {
             TestGame.StartHost();
             var admins = UnityEngine.Object.FindFirstObjectByType<AdminManager>();
-            Join(Payload(Guid.NewGuid(), "Alice"), out ulong alice);
+            Join(TestGame.Payload(Guid.NewGuid(), "Alice"), out ulong alice);
 
             Assert.True(admins.IsAdmin(0));
             Assert.False(admins.IsAdmin(alice));

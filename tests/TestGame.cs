@@ -1,6 +1,7 @@
 // Test helpers: start the game as the engine would, step frames, capture what the game prints.
 using System;
 using System.IO;
+using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using Xunit;
@@ -42,6 +43,14 @@ namespace PlanetFactory.Tests
             try { action(); }
             finally { Console.SetOut(previous); }
             return writer.ToString();
+        }
+
+        /// <summary>A remote client's connection request, serialized as ClientConnectionHandler does it.</summary>
+        public static byte[] Payload(Guid userId, string name)
+        {
+            using var writer = new FastBufferWriter(128, Allocator.Temp);
+            writer.WriteValueSafe(new JoinPayload { UserID = userId, Username = name });
+            return writer.ToArray();
         }
 
         public static NetworkPlayer HostPlayer => PlayerManager.Instance.GetPlayer(NetworkManager.ServerClientId);
