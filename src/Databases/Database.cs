@@ -15,7 +15,7 @@ namespace ZenleVia.PlanetFactory.Databases
         private List<TData> allData;
         private Dictionary<TID, TData> byID;
 
-        // Reloaded when the cached asset was destroyed (e.g. by an engine reset).
+        // Reloaded when the cached asset was destroyed.
         public static TDatabase Instance
         {
             get
