@@ -146,12 +146,13 @@ namespace ZenleVia.PlanetFactory
 				placementSystem.SetSelectedPrefab(currentStructurePrefab);
 			}
 
-			// A new lambda is subscribed on each enable and never removed in OnDisable, so every
-			// re-entry into build mode adds one more handler.
-			netIsValidPlacement.OnValueChanged += (oldVal, newVal) =>
-			{
-				placementSystem.UpdateGhostMaterial(newVal);
-			};
+			// Removed again in OnDisable, so each build session has one handler.
+			netIsValidPlacement.OnValueChanged += OnValidPlacementChanged;
+		}
+
+		private void OnValidPlacementChanged(bool oldVal, bool newVal)
+		{
+			placementSystem.UpdateGhostMaterial(newVal);
 		}
 
 		private void OnDisable()
@@ -159,6 +160,7 @@ namespace ZenleVia.PlanetFactory
 			if (!IsSpawned || !IsOwner) return;
 
 			DLogger.LogDev("Build Mode Disabled", this, LogCategory);
+			netIsValidPlacement.OnValueChanged -= OnValidPlacementChanged;
 
 			// The ghost is cleared before the system state so no ghost object is left in the scene
 			// after leaving build mode.

@@ -49,7 +49,7 @@ namespace ZenleVia.PlanetFactory
 
             try
             {
-                var reader = new FastBufferReader(request.Payload, Allocator.Temp);
+                using var reader = new FastBufferReader(request.Payload, Allocator.Temp);
 
                 reader.ReadValueSafe(out JoinPayload payload);
 

@@ -29,7 +29,10 @@ namespace ZenleVia.PlanetFactory
             // Get the currently selected planet from the InteractionManager
             NetworkPlanet selectedPlanet = InteractionManager.Instance.SelectedPlanet;
             if (selectedPlanet == null)
+            {
+                OnTileUnhovered();
                 return;
+            }
 
             // The marker mesh GameObject is a child of this transform.
             // We need to set its position and rotation to match the planet's exactly.

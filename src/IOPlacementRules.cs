@@ -19,7 +19,7 @@ namespace ZenleVia.PlanetFactory
                 var content = ioCtx.Content as IOStructure;
                 if (content != null)
                 {
-                    if (content.OutputTileCount > 0 && ioCtx.PrimaryOutput == null)
+                    if (content.OutputTileCount > 0 && (ioCtx.Outputs == null || ioCtx.PrimaryOutput == null))
                         return false;
                     if (content.InputTileCount > 0)
                     {

@@ -440,6 +440,9 @@ namespace ZenleVia.PlanetFactory
         /// </summary>
         protected bool ConsumeFromInput(ItemID itemId, int amount)
         {
+            if (!HasInputQuantity(itemId, amount))
+                return false;
+
             int remaining = amount;
             // Drains matching buffers in index order until the amount is met.
             for (int i = 0; i < netInputBuffers.Count; i++)
@@ -450,6 +453,7 @@ namespace ZenleVia.PlanetFactory
                 if (s.quantity >= remaining)
                 {
                     s.quantity -= remaining;
+                    if (s.quantity == 0) s.itemID = ItemID.None; // Clear slot
                     netInputBuffers[i] = s;
                     return true;
                 }
@@ -479,6 +483,7 @@ namespace ZenleVia.PlanetFactory
             if (stack.quantity >= amount)
             {
                 stack.quantity -= amount;
+                if (stack.quantity == 0) stack.itemID = ItemID.None; // Clear slot
                 netInputBuffers[inputIndex] = stack;
                 return true;
             }

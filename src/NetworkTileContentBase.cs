@@ -48,8 +48,8 @@ namespace ZenleVia.PlanetFactory
 
         protected virtual void ReconstructLateJoin()
         {
-            // The planet may not be spawned yet on this client; a null planet or tile just falls
-            // back to scale 1 and the coroutine keeps waiting.
+            // The planet may not be spawned yet on this client; a null planet or tile leaves scale 0
+            // and the coroutine keeps waiting, then takes the tile's radius.
             NetworkPlanet planet = NetworkManager.Singleton.SpawnManager.SpawnedObjects.TryGetValue(netPlanetId.Value, out var obj)
                 ? obj.GetComponent<NetworkPlanet>()
                 : null;
@@ -58,7 +58,7 @@ namespace ZenleVia.PlanetFactory
                 ? t
                 : null;
 
-            float scale = tile != null ? tile.GetRadius() : 1f;
+            float scale = tile != null ? tile.GetRadius() : 0f;
 
             // Position and rotation come from the synced transform, so only tile, planet and scale
             // have to be looked up here.
@@ -120,9 +120,9 @@ namespace ZenleVia.PlanetFactory
             // finished setting up.
             ParentTile.AddContent(this);
 
-            // This dereferences ctx.Tile.Planet even when the spawn block above was skipped for a
-            // null planet.
-            SetParentClientRpc(
+            // Only a spawned content, on a tile with a planet, tells the clients.
+            if (ctx.Tile.Planet != null)
+                SetParentClientRpc(
                 ctx.Tile.Data.ID,
                 ctx.Tile.Planet.NetworkObjectId,
                 transform.localPosition,
@@ -175,7 +175,7 @@ namespace ZenleVia.PlanetFactory
 
                 transform.SetLocalPositionAndRotation(localPosition, localRotation);
 
-                ScaleToTile(scale);
+                ScaleToTile(scale > 0f ? scale : tile.GetRadius());
 
 				OnPlaced(ReconstructPlacementContextClient());
             }

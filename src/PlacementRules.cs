@@ -48,8 +48,8 @@ namespace ZenleVia.PlanetFactory
             if (other == null || other.PlacementRules == null)
                 return true;
 
-            // If the other tile has a required content, allow ourselves!
-            if (!(other.ParentTile is not null && HasRequiredContent(other.ParentTile)))
+            // If we require a content and the other tile has it, allow ourselves!
+            if (!(other.ParentTile is not null && requiredContents is { Length: > 0 } && HasRequiredContent(other.ParentTile)))
             {
                 // If blocksTile set and the other rule also indicates blocking, disallow
                 if (blocksTile && other.PlacementRules.blocksTile)

@@ -153,9 +153,9 @@ namespace ZenleVia.PlanetFactory
                 if (resources[i].itemID == itemID)
                 {
                     var stack = resources[i];
-                    // If the multiplier was lowered below the current quantity, spaceLeft goes
-                    // negative and toAdd with it, which shrinks the stack.
-                    int spaceLeft = maxAllowed - stack.quantity;
+                    // If the multiplier was lowered below the current quantity, nothing is added and
+                    // the stack is kept.
+                    int spaceLeft = Math.Max(0, maxAllowed - stack.quantity);
                     int toAdd = Math.Min(spaceLeft, quantity);
                     stack.quantity += toAdd;
                     resources[i] = stack;

@@ -49,7 +49,7 @@ namespace ZenleVia.PlanetFactory
             {
                 inputItems = new ItemStack[0],
                 outputItem = new ItemStack(item.ItemID, 1),
-                baseProductionTime = 1f * richness
+                baseProductionTime = 1f / richness
             };
         }
     }

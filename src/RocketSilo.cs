@@ -55,9 +55,15 @@ namespace ZenleVia.PlanetFactory
             int toAccept = Math.Min(incomingStack.quantity, availableSpace);
             if (toAccept > 0)
             {
-                // Each push adds a new entry, so one item can span several entries. TryGetRockets
-                // and RemoveRockets only see the first.
-                storedRockets.Add(new ItemStack { itemID = incomingStack.itemID, quantity = toAccept });
+                // One entry per item: a push of an item already stored adds to its entry, so
+                // TryGetRockets and RemoveRockets see the whole stock.
+                int index = -1;
+                for (int i = 0; i < storedRockets.Count && index < 0; i++)
+                    if (storedRockets[i].itemID == incomingStack.itemID) index = i;
+                if (index >= 0)
+                    storedRockets[index] = new ItemStack { itemID = incomingStack.itemID, quantity = storedRockets[index].quantity + toAccept };
+                else
+                    storedRockets.Add(new ItemStack { itemID = incomingStack.itemID, quantity = toAccept });
             }
 
             // The part that did not fit goes back to the caller. For example, pushing 5 with 3
@@ -120,8 +126,7 @@ namespace ZenleVia.PlanetFactory
                 var stored = storedRockets[i];
                 if (stored.itemID.Equals(id))
                 {
-                    // Removing as much as the entry holds, or more, drops the entry. The excess is
-                    // not taken from later entries.
+                    // Removing as much as the entry holds, or more, drops the entry.
                     if (storedRockets[i].quantity - quantity > 0)
                         storedRockets[index: i] = new ItemStack { itemID = id, quantity = storedRockets[i].quantity - quantity };
                     else

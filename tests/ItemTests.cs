@@ -109,6 +109,12 @@ namespace PlanetFactory.Tests
             Assert.Equal(2, res.GetResourceCount(ItemID.Rocket));
             Assert.False(res.CanFitResource(ItemID.Rocket, 1));
             Assert.Equal(3, events.Count);
+
+            // a cap lowered below the stock adds nothing and takes nothing away
+            res.MaxStackMultiplier = 0.1f;
+            Assert.False(res.AddResource(ItemID.Rocket, 1, out remainder));
+            Assert.Equal(1, remainder);
+            Assert.Equal(2, res.GetResourceCount(ItemID.Rocket));
         }
 
         [Fact]

@@ -64,8 +64,20 @@ namespace PlanetFactory.Tests
             Assert.Equal(642, chunks.Sum(c => c.Tiles.Count));
             Assert.All(chunks, c => Assert.Same(c.Mesh, c.GetComponent<MeshCollider>().sharedMesh));
             var tile = Sphere.GetTile(200);
-            Assert.True(Physics.Raycast(tile.WorldPosition + tile.Normal * 10f, -tile.Normal, out var hit));
+            var from = tile.WorldPosition + tile.Normal * 10f;
+            Assert.True(Physics.Raycast(from, -tile.Normal, out var hit));
             Assert.Same(tile, Sphere.GetClosestTile(hit.point));
+
+            // A raised tile rebuilds its chunk: the old mesh is destroyed and the collider takes the new one.
+            var chunk = chunks.Single(c => c.Tiles.Contains(tile));
+            var old = chunk.Mesh;
+            tile.Data.Height += 2f;
+            Sphere.RefreshTileVisuals(tile);
+            TestGame.Run(1);
+            Assert.True(old == null);
+            Assert.Same(chunk.Mesh, chunk.GetComponent<MeshCollider>().sharedMesh);
+            Assert.True(Physics.Raycast(from, -tile.Normal, out var raised));
+            Assert.Equal(hit.distance - 2f, raised.distance, 3);
         }
 
         [Fact]

@@ -63,6 +63,14 @@ namespace PlanetFactory.Tests
             Assert.Equal(ItemStack.Empty(), factory.PullItem(5));
             TestGame.Run(1, Dt);    // 2s
             Assert.Equal(plate, factory.PullItem(5));
+
+            // Its last ore used up, the input slot is empty again and the factory has no recipe.
+            var one = Place<ProcessingFactory>(TileContentID.ProcessingFactory, Free());
+            Assert.Equal(0, one.PushItem(new ItemStack(ItemID.IronOre, 1)).quantity);
+            TestGame.Run(1, Dt);
+            Assert.Equal("Status: Working\nStored: 0", Status(one));
+            TestGame.Run(8, Dt);
+            Assert.Equal("No valid recipe", Status(one));
         }
 
         [Fact]
@@ -89,11 +97,11 @@ namespace PlanetFactory.Tests
             Assert.Equal(new ItemStack(ItemID.Rocket, 1), silo.PushItem(new ItemStack(ItemID.Rocket, 1)));
             Assert.Equal(new ItemStack(ItemID.IronOre, 3), silo.PushItem(new ItemStack(ItemID.IronOre, 3)));
 
-            Assert.True(silo.TryGetRockets(ItemID.Rocket, out var first));
-            Assert.Equal(7, first.quantity);
-            silo.RemoveRockets(ItemID.Rocket, 7);
-            silo.TryGetRockets(ItemID.Rocket, out first);
-            Assert.Equal(3, first.quantity);
+            Assert.True(silo.TryGetRockets(ItemID.Rocket, out var stored));   // both pushes in one entry
+            Assert.Equal(10, stored.quantity);
+            silo.RemoveRockets(ItemID.Rocket, 8);
+            silo.TryGetRockets(ItemID.Rocket, out stored);
+            Assert.Equal(2, stored.quantity);
             Assert.False(silo.TryGetRockets(ItemID.IronOre, out _));
         }
 

@@ -22,7 +22,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
 
         [Header("Generation Settings")]
         [Range(0, 10)][SerializeField] private int subdivisions = 3;
-        [field: SerializeField] public float Radius { get; } = 5f;
+        [field: SerializeField] public float Radius { get; private set; } = 5f;
         [SerializeField] private float chunkSize = 3f;
 
         [Header("Biomes")]
@@ -154,8 +154,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
             {
                 chunk.RebuildMesh();
 
-                // Only chunks present now get a collider; a later mesh rebuild swaps
-                // meshFilter.sharedMesh but leaves mc.sharedMesh pointing at this first mesh.
+                // Only chunks present now get a collider; LateUpdate hands it each rebuilt mesh.
                 var mc = chunk.gameObject.AddComponent<MeshCollider>();
                 mc.sharedMesh = chunk.Mesh;
                 chunkColliders[chunk] = mc;
@@ -229,6 +228,8 @@ namespace ZenleVia.PlanetFactory.HexSphere
                 if (chunk.IsDirty)
                 {
                     chunk.RebuildMesh();
+                    if (chunkColliders.TryGetValue(chunk, out var mc))
+                        mc.sharedMesh = chunk.Mesh;
                 }
             }
         }

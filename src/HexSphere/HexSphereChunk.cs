@@ -99,6 +99,8 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // flat top and wall shading.
             mesh.RecalculateNormals();
 
+            if (meshFilter.sharedMesh)
+                Destroy(meshFilter.sharedMesh);
             meshFilter.sharedMesh = mesh;
             IsDirty = false;
         }

@@ -153,7 +153,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsNotSerialized || !IsSerializableType(f.FieldType)) continue;
-                    if (!(f.IsPublic && !f.IsInitOnly) && !f.IsDefined(typeof(SerializeField))) continue;
+                    if (f.IsInitOnly || !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;   // Unity skips readonly fields
                     string key = f.Name.StartsWith("<") ? f.Name[1..f.Name.IndexOf('>')] : f.Name;
                     map.TryAdd(key, f);
                 }
