@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         private Vector3 acceleration, velocityChange;
 
-        [field: SerializeField] public float mass { get; } = 1f;
+        public float mass { get; } = 1f;
         [field: SerializeField] public bool useGravity { get; set; } = true;
         public Vector3 linearVelocity { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }

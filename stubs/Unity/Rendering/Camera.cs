@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        [field: SerializeField] public float fieldOfView { get; } = 60f;
+        public float fieldOfView { get; } = 60f;
         public float aspect => (float)Screen.width / Screen.height;
 
         // Looked up on each call, so a destroyed or replaced main camera is never returned.
