@@ -236,7 +236,7 @@ namespace ZenleVia.PlanetFactory
 		public void Place(TileContentID id, HexTile tile, int rotationIndex)
 		{
 			// An ID of zero is treated as no structure and is never sent to the server.
-			if (id == (TileContentID)0) return;
+			if (id == TileContentID.None) return;
 			PlaceServerRpc(id, tile.Data.ID, rotationIndex);
 		}
 

@@ -35,14 +35,14 @@ namespace ZenleVia.PlanetFactory
                 if (IsGracefulDisconnect)
                 {
                     // Simply return to the menu scene without showing a popup
-                    SceneManager.LoadScene(1);
+                    SceneManager.LoadScene((int)SceneIndexes.MainMenu);
                     return;
                 }
 
                 string rawReason = NetworkManager.Singleton.DisconnectReason;
 
                 // Load main menu scene for feedback
-                SceneManager.LoadScene(1);
+                SceneManager.LoadScene((int)SceneIndexes.MainMenu);
 
                 // Make message user-friendly
                 string userFriendly = GetFriendlyReason(rawReason);

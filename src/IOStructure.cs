@@ -127,7 +127,7 @@ namespace ZenleVia.PlanetFactory
             currentStack.quantity -= extractAmount;
             // An emptied buffer gets its ID reset, so AddToOutput can take any item into it.
             if (currentStack.quantity == 0)
-                currentStack.itemID = 0;
+                currentStack.itemID = ItemID.None;
 
             netOutputBuffer.Value = currentStack;
 
@@ -174,7 +174,7 @@ namespace ZenleVia.PlanetFactory
             {
                 for (int i = 0; i < netInputBuffers.Count; i++)
                 {
-                    if (netInputBuffers[i].itemID == ItemID.None) // None
+                    if (netInputBuffers[i].itemID == ItemID.None)
                     {
                         targetIndex = i;
                         break;

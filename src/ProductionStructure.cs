@@ -38,7 +38,7 @@ namespace ZenleVia.PlanetFactory
         private ItemID[] cachedInputIds;
 
         // Network sync for produced item (used by sub classes to visualize)
-        private readonly NetworkVariable<ItemID> producedItemID = new(0);
+        private readonly NetworkVariable<ItemID> producedItemID = new(ItemID.None);
         protected virtual bool CustomProductionTimerHandling => false;
         protected float ProductionInterval
         {
@@ -93,7 +93,7 @@ namespace ZenleVia.PlanetFactory
                 // nothing is produced and is synced so clients can show it.
                 currentRecipe = DetermineNextRecipe();
                 inventoryDirty = false;
-                producedItemID.Value = currentRecipe?.outputItem.itemID ?? (ItemID)0;
+                producedItemID.Value = currentRecipe?.outputItem.itemID ?? ItemID.None;
             }
 
             // Check if we can produce
@@ -253,7 +253,7 @@ namespace ZenleVia.PlanetFactory
 
             // ID 0 marks an empty buffer and is dropped before the lookup. For example, [A, 0, B]
             // becomes [A, B].
-            var validInputIds = Array.FindAll(cachedInputIds, id => id != (ItemID)0);
+            var validInputIds = Array.FindAll(cachedInputIds, id => id != ItemID.None);
 
             if (validInputIds.Length < InputTileCount) return null;
 
