@@ -130,16 +130,16 @@ namespace ZenleVia.PlanetFactory
 			// Project the player's facing direction onto the tangent plane of the planet.
 
 			// Forward/Backward relative to surface
-			Vector3 forwardDirection = Vector3.Cross(transform.right, GetGravityDirection());
+			Vector3 forwardDirection = Vector3.Cross(transform.right, GetGravityUp());
 			// Right/Left relative to surface
-			Vector3 rightDirection = Vector3.Cross(GetGravityDirection(), forwardDirection);
+			Vector3 rightDirection = Vector3.Cross(GetGravityUp(), forwardDirection);
 
 			// Calculate target velocity
 			Vector3 targetDirection = (forwardDirection * vertical + rightDirection * horizontal).normalized;
 			Vector3 targetVelocity = targetDirection * moveSpeed;
 
 			// Preserve vertical velocity (falling/jumping) while changing horizontal velocity
-			Vector3 currentVelocity = Vector3.ProjectOnPlane(rb.linearVelocity, GetGravityDirection());
+			Vector3 currentVelocity = Vector3.ProjectOnPlane(rb.linearVelocity, GetGravityUp());
 
 			// Apply force difference to reach target velocity
 			Vector3 velocityChange = targetVelocity - currentVelocity;
@@ -152,7 +152,7 @@ namespace ZenleVia.PlanetFactory
 		private void Jump()
 		{
 			// Jump directly "away" from the planet center
-			rb.AddForce(GetGravityDirection() * jumpForce, ForceMode.Impulse);
+			rb.AddForce(GetGravityUp() * jumpForce, ForceMode.Impulse);
 		}
 
 		private void HandleMouseLook()
@@ -174,18 +174,16 @@ namespace ZenleVia.PlanetFactory
 		{
 			// Simple raycast from center directed into the planet to check for ground
 			// Used Ray for slightly better performance than SphereCast here if just needing a boolean in standard movement
-			Ray ray = new Ray(transform.position, -GetGravityDirection());
+			Ray ray = new Ray(transform.position, -GetGravityUp());
 
 			// Grounded means a collider lies within 1.3 units toward the planet centre; any
 			// collider counts.
 			isGrounded = Physics.Raycast(ray, 1.3f);
 		}
 
-		// Helper to get direction towards planet center
-		private Vector3 GetGravityDirection()
+		// Helper to get the direction away from the planet center
+		private Vector3 GetGravityUp()
 		{
-			// The name says toward the centre, but the vector points from the centre to the
-			// player.
 			return (transform.position - planet.position).normalized;
 		}
 		#endregion

@@ -84,7 +84,7 @@ namespace ZenleVia.PlanetFactory
             float topHeight = baseHeight + extrusionHeight;
 
             int cornerCount = tile.Data.CornerVertices.Count;
-            var pentagon = tile.Data.CenterPosition.normalized;
+            var center = tile.Data.CenterPosition.normalized;
 
             List<Vector3> basePos = new();
             List<Vector3> topPos = new();
@@ -98,7 +98,7 @@ namespace ZenleVia.PlanetFactory
                 basePos.Add(corner * baseHeight);
                 topPos.Add(corner * topHeight);
 
-                var inCorner = Vector3.Lerp(corner, pentagon, borderThickness).normalized;
+                var inCorner = Vector3.Lerp(corner, center, borderThickness).normalized;
 
                 inBasePos.Add(inCorner * baseHeight);
                 inTopPos.Add(inCorner * topHeight);
@@ -109,7 +109,7 @@ namespace ZenleVia.PlanetFactory
             {
                 int next = (i + 1) % cornerCount;
 
-                int indexing = vertices.Count;
+                int baseIndex = vertices.Count;
 
                 // Top
                 vertices.Add(inTopPos[i]);
@@ -117,45 +117,45 @@ namespace ZenleVia.PlanetFactory
                 vertices.Add(topPos[i]);
                 vertices.Add(topPos[next]);
 
-                triangles.Add(indexing);
-                triangles.Add(indexing + 1);
-                triangles.Add(indexing + 3);
+                triangles.Add(baseIndex);
+                triangles.Add(baseIndex + 1);
+                triangles.Add(baseIndex + 3);
 
-                triangles.Add(indexing);
-                triangles.Add(indexing + 3);
-                triangles.Add(indexing + 2);
+                triangles.Add(baseIndex);
+                triangles.Add(baseIndex + 3);
+                triangles.Add(baseIndex + 2);
 
                 // Outer side
-                indexing = vertices.Count;
+                baseIndex = vertices.Count;
 
                 vertices.Add(basePos[i]);
                 vertices.Add(basePos[next]);
                 vertices.Add(topPos[i]);
                 vertices.Add(topPos[next]);
 
-                triangles.Add(indexing);
-                triangles.Add(indexing + 2);
-                triangles.Add(indexing + 3);
+                triangles.Add(baseIndex);
+                triangles.Add(baseIndex + 2);
+                triangles.Add(baseIndex + 3);
 
-                triangles.Add(indexing);
-                triangles.Add(indexing + 3);
-                triangles.Add(indexing + 1);
+                triangles.Add(baseIndex);
+                triangles.Add(baseIndex + 3);
+                triangles.Add(baseIndex + 1);
 
                 // Inner side
-                indexing = vertices.Count;
+                baseIndex = vertices.Count;
 
                 vertices.Add(inBasePos[i]);
                 vertices.Add(inBasePos[next]);
                 vertices.Add(inTopPos[i]);
                 vertices.Add(inTopPos[next]);
 
-                triangles.Add(indexing);
-                triangles.Add(indexing + 3);
-                triangles.Add(indexing + 2);
+                triangles.Add(baseIndex);
+                triangles.Add(baseIndex + 3);
+                triangles.Add(baseIndex + 2);
 
-                triangles.Add(indexing);
-                triangles.Add(indexing + 1);
-                triangles.Add(indexing + 3);
+                triangles.Add(baseIndex);
+                triangles.Add(baseIndex + 1);
+                triangles.Add(baseIndex + 3);
             }
 
             markerMesh.Clear();

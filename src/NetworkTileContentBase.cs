@@ -137,21 +137,21 @@ namespace ZenleVia.PlanetFactory
         /// Sent only to non-server peers; the server already applied the transform in Place.
         /// </summary>
         [Rpc(SendTo.NotServer)]
-        void SetParentClientRpc(int tileID, ulong ownerID, Vector3 localPosition, Quaternion localRotation, float scale)
+        void SetParentClientRpc(int tileID, ulong planetID, Vector3 localPosition, Quaternion localRotation, float scale)
         {
-            StartCoroutine(WaitAndSetParent(tileID, ownerID, localPosition, localRotation, scale));
+            StartCoroutine(WaitAndSetParent(tileID, planetID, localPosition, localRotation, scale));
         }
 
         /// <summary>
         /// Polls once per frame until the planet is spawned and its tile list is long enough to
         /// hold tileID, then applies the transform.
         /// </summary>
-        IEnumerator WaitAndSetParent(int tileID, ulong ownerID, Vector3 localPosition, Quaternion localRotation, float scale)
+        IEnumerator WaitAndSetParent(int tileID, ulong planetID, Vector3 localPosition, Quaternion localRotation, float scale)
         {
             NetworkPlanet planet;
             do
             {
-                planet = NetworkManager.Singleton.SpawnManager.SpawnedObjects.TryGetValue(ownerID, out var networkObject)
+                planet = NetworkManager.Singleton.SpawnManager.SpawnedObjects.TryGetValue(planetID, out var networkObject)
                     ? networkObject.GetComponent<NetworkPlanet>()
                     : null;
 

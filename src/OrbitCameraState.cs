@@ -148,11 +148,11 @@ namespace ZenleVia.PlanetFactory
 
 				Vector3 worldUp = currentOffset * Vector3.up;
 				Vector3 worldRight = currentOffset * Vector3.right;
-				Vector3 dirFromTargTo = currentOffset * Vector3.back;
+				Vector3 dirFromTargetToCam = currentOffset * Vector3.back;
 
 				// Yaw and pitch axes are rolled with the view so movement follows screen
 				// directions when rolled.
-				Quaternion roll = Quaternion.AngleAxis(currentRoll, dirFromTargTo);
+				Quaternion roll = Quaternion.AngleAxis(currentRoll, dirFromTargetToCam);
 				Quaternion yawRot = Quaternion.AngleAxis(rotationVelocity.x * speed, roll * worldUp);
 				Quaternion pitchRot = Quaternion.AngleAxis(-rotationVelocity.y * speed, roll * worldRight);
 

@@ -189,11 +189,11 @@ namespace ZenleVia.PlanetFactory
             {
                 int tileID = tile.Data.ID;
                 // A null content list is treated as empty.
-                var componentlist = tile.Contents ?? Enumerable.Empty<ITileContent>();
+                var componentList = tile.Contents ?? Enumerable.Empty<ITileContent>();
                 sb.AppendLine($"Tile {tileID}:");
 
                 bool anyComponents = false;
-                foreach (var component in componentlist)
+                foreach (var component in componentList)
                 {
                     anyComponents = true;
 

@@ -12,18 +12,18 @@ namespace ZenleVia.PlanetFactory
     public abstract class ResourceCollector : ProductionStructure
     {
         public override int InputTileCount => 0;
-        private Recipe? tmpRecipe = null;
+        private Recipe? resourceRecipe = null;
 
         protected override bool IsOnValidTile()
         {
             // Without a resource feature there is never a recipe, so the collector never produces.
-            // The tile is asked, since ProductionStructure calls this before tmpRecipe is set.
+            // The tile is asked, since ProductionStructure calls this before resourceRecipe is set.
             return ParentTile.GetContentsOfType(new List<ResourceFeature>()) > 0;
         }
 
         protected override Recipe? DetermineNextRecipe()
         {
-            return tmpRecipe;
+            return resourceRecipe;
         }
 
         protected override void OnPlaced(IOPlacementContext ctx)
@@ -45,7 +45,7 @@ namespace ZenleVia.PlanetFactory
             (ItemData item, float richness) = (firstFeature.ResourceItem.Value, firstFeature.Richness);
 
             // Create recipe to match the resource
-            tmpRecipe = new Recipe
+            resourceRecipe = new Recipe
             {
                 inputItems = new ItemStack[0],
                 outputItem = new ItemStack(item.ItemID, 1),

@@ -81,10 +81,10 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // All three offsets are drawn from the same rng in a fixed order, so a given seed
             // always yields the same height, temperature and humidity fields; adding or reordering
             // draws here shifts every later value from Rng.
-            Vector3 offset_height = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
-            Vector3 offset_Temperature = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
-            Vector3 offset_Humidity = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
-            var noiseOffsets = (offset_height, offset_Temperature, offset_Humidity);
+            Vector3 heightOffset = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
+            Vector3 temperatureOffset = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
+            Vector3 humidityOffset = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
+            var noiseOffsets = (heightOffset, temperatureOffset, humidityOffset);
 
 
             // Create a container for chunks
