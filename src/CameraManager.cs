@@ -149,7 +149,7 @@ namespace ZenleVia.PlanetFactory
 
 			// Pushing the state that is already current does nothing, so repeated requests do not
 			// stack duplicates.
-			if ((object)CurrentAction == cachedState) return;
+			if (CurrentAction == cachedState) return;
 			
 			PushAction(cachedState, false);
 		}

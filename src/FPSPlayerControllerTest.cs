@@ -1,4 +1,3 @@
-using ZenleVia.PlanetFactory;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -306,15 +306,13 @@ namespace ZenleVia.PlanetFactory
             }
 
             // The constructor takes outputs before inputs.
-            PlacementContext ctx = new IOPlacementContext(
+            return new IOPlacementContext(
                 ParentTile,
                 this,
                 netFacingNeighborIndex.Value,
                 outputTiles,
                 inputTiles
             );
-
-            return ctx;
         }
 
         public override PlacementContext MakePlacementContext(HexTile tile, int rotationIndex)

@@ -201,7 +201,7 @@ namespace ZenleVia.PlanetFactory
                     string name = "not networked";
                     string typeName = component.GetType().Name;
 
-                    if (component is ZenleVia.PlanetFactory.INetworkedTileContent networked)
+                    if (component is INetworkedTileContent networked)
                     {
                         id = networked.ID.ToString();
                         var data = Databases.Database<Databases.TileContentDatabase, Databases.TileContentID, Databases.TileContentData, Databases.TileContentDefinition>.Instance.GetData(networked.ID);
@@ -217,7 +217,7 @@ namespace ZenleVia.PlanetFactory
                 sb.AppendLine("--------------------------");
             }
 
-            ZenleVia.UnityUtils.Common.PopupHelper.ShowPopup("Tile Contents", sb.ToString());
+            PopupHelper.ShowPopup("Tile Contents", sb.ToString());
         }
     }
 }

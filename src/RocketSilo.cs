@@ -128,7 +128,7 @@ namespace ZenleVia.PlanetFactory
                 {
                     // Removing as much as the entry holds, or more, drops the entry.
                     if (storedRockets[i].quantity - quantity > 0)
-                        storedRockets[index: i] = new ItemStack { itemID = id, quantity = storedRockets[i].quantity - quantity };
+                        storedRockets[i] = new ItemStack { itemID = id, quantity = storedRockets[i].quantity - quantity };
                     else
                         storedRockets.RemoveAt(i);
                     return;
