@@ -26,7 +26,7 @@ namespace ZenleVia.PlanetFactory
 
         /// <summary>
         /// Equality ignores stack quantity and uses an approximate float compare on Progress. Two
-        /// items differing only in count compare equal. No GetHashCode override is shown.
+        /// items differing only in count compare equal. There is no GetHashCode override.
         /// </summary>
         public bool Equals(NetworkConveyorItem other) =>
             Stack.itemID == other.Stack.itemID &&

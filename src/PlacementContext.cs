@@ -17,7 +17,7 @@ namespace ZenleVia.PlanetFactory
         /// </summary>
         public ITileContent Content { get; init; }
         /// <summary>
-        /// The index of the facing direction of the <see cref="ITileContent"/> relative to the tile's its own neighbors.
+        /// The index of the facing direction of the <see cref="ITileContent"/> relative to the tile's own neighbors.
         /// </summary>
         public int FacingNeighborIndex { get; init; }
 
